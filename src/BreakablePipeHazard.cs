@@ -2,7 +2,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using SpriteSheetRuntime;
-using FarseerPhysics.Dynamics;
  
 namespace Life_After_Death_Windows_Client
 {

@@ -8,7 +8,6 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using SpriteSheetRuntime;
-using Life_After_Death_Windows_Client.UI.Components;
 using Life_After_Death_Windows_Client.UI.Screens;
 
 namespace Life_After_Death_Windows_Client

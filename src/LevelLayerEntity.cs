@@ -5,7 +5,6 @@ using Microsoft.Xna.Framework.Graphics;
 using SpriteSheetRuntime;
 using System.Collections.Generic;
 using System.Globalization;
-using FarseerPhysics.Dynamics;
 
 namespace Life_After_Death_Windows_Client
 {

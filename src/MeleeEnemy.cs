@@ -1,4 +1,3 @@
-using Life_After_Death;
 using Life_After_Death_Windows_Client;
 using Microsoft.Xna.Framework;
 

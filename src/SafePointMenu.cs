@@ -1,5 +1,3 @@
-using Life_After_Death;
-using Life_After_Death_Windows_Client.ControlManager;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
