@@ -231,7 +231,7 @@ namespace Life_After_Death_Windows_Client
             Vector2 titleOrigin = font.MeasureString(menuTitle) / 2;
             // The title fades with the transition alpha and rises by up to 100 pixels as it
             // transitions.
-            Color titleColor = new Color(192, 192, 192, TransitionAlpha);
+            Color titleColor = new Color(192, 192, 192, (int)TransitionAlpha);
             float titleScale = 1.25f;
 
             titlePosition.Y -= transitionOffset * 100;

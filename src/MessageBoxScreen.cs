@@ -154,7 +154,7 @@ namespace Life_After_Death_Windows_Client
                                                           (int)textSize.Y + 32);
 
             // Fade the popup alpha during transitions.
-            Color color = new Color(255, 255, 255, TransitionAlpha);
+            Color color = new Color(255, 255, 255, (int)TransitionAlpha);
 
             // Draw the message box text.
             spriteBatch.DrawString(font, message, textPosition, color);

@@ -303,7 +303,7 @@ namespace Life_After_Death_Windows_Client
             LADGame.Game.SpriteBatch.Draw (
                 ScreenManager.TextureBlank,
                 new Rectangle(0, 0, viewport.Width, viewport.Height),
-                new Color(0, 0, 0, (byte)alpha));
+                new Color(0, 0, 0, (int)(byte)alpha));
         }
 
         /// <summary>

@@ -134,10 +134,10 @@ namespace Life_After_Death_Windows_Client.UI.Screens
 
             // Darken down any other screens that were drawn beneath the pause screen
             ScreenManager.FadeBackBufferToBlack(TransitionAlpha * 2 / 3);
-            Color color = new Color(255, 255, 255, TransitionAlpha);
+            Color color = new Color(255, 255, 255, (int)TransitionAlpha);
 
             // draw the overall menu
-            LADGame.Game.SpriteBatch.Draw(mPauseMenuTexture, position, new Color(255, 255, 255, TransitionAlpha));
+            LADGame.Game.SpriteBatch.Draw(mPauseMenuTexture, position, new Color(255, 255, 255, (int)TransitionAlpha));
 
             // Place end slot in the center of the transition cycle
             float endSlotPosition = (float)Math.Pow(TransitionPosition, 2);

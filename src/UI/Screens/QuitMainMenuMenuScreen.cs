@@ -121,10 +121,10 @@ namespace Life_After_Death_Windows_Client.UI.Screens
             // Fade the popup alpha during transitions.
             this.ScreenManager.FadeBackBufferToBlack(TransitionAlpha * 2 / 3);
 
-            Color color = new Color(255, 255, 255, TransitionAlpha);
+            Color color = new Color(255, 255, 255, (int)TransitionAlpha);
             // The backdrop texture is drawn at the screen origin, so it fades but does not slide
             // with the entries.
-            LADGame.Game.SpriteBatch.Draw(mQuitMenuTexture, new Vector2(0, 0), new Color(255, 255, 255, TransitionAlpha));
+            LADGame.Game.SpriteBatch.Draw(mQuitMenuTexture, new Vector2(0, 0), new Color(255, 255, 255, (int)TransitionAlpha));
 
             // Draw the menu entries in this screen.
 

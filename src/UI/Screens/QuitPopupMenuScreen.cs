@@ -88,10 +88,10 @@ namespace Life_After_Death_Windows_Client.UI.Screens
             // Darken down any other screens that were drawn beneath the popup.
             ScreenManager.FadeBackBufferToBlack(TransitionAlpha * 2 / 3);
 
-            Color colorFade = new Color(255, 255, 255, TransitionAlpha);
+            Color colorFade = new Color(255, 255, 255, (int)TransitionAlpha);
 
             // Draw the Quit Window
-            LADGame.Game.SpriteBatch.Draw(mQuitMenuTexture, new Vector2(0, 0), new Color(255, 255, 255, TransitionAlpha));
+            LADGame.Game.SpriteBatch.Draw(mQuitMenuTexture, new Vector2(0, 0), new Color(255, 255, 255, (int)TransitionAlpha));
 
             // Squaring the transition position eases the slide: at 0.5 the offset is 0.25, so 64
             // px while sliding in.
