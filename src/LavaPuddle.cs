@@ -69,7 +69,7 @@ namespace Life_After_Death_Windows_Client
                 if (units.Count > 0 || collided)
                 {
                     int damage = 10;
-                    EffectConfig config = new EffectConfig();
+                    Effect.EffectConfig config = new Effect.EffectConfig();
                     config.Id = "MeleeAttackEffect";
                     config.Properties.Add("Damage", "" + damage);
                     Effect effect = Effect.CreateEffect(config, mWorld);
