@@ -30,7 +30,7 @@ namespace Life_After_Death_Windows_Client.UI.HudElements
 		/// <summary>
 		/// A shader effect that performs the "disappear" function on represents the bar fill
 		/// </summary>
-		private Effect mHideEffect;
+		private Microsoft.Xna.Framework.Graphics.Effect mHideEffect;
 
 		#endregion
 
@@ -50,7 +50,7 @@ namespace Life_After_Death_Windows_Client.UI.HudElements
 		public HudBarMeter(Rectangle destination, Rectangle fillRect, Texture2D background, Texture2D fill, LADGame game, bool isVisible) : base(destination, fillRect, background, fill, game, isVisible)
 		{
 			// Content is loaded per instance through the game's content manager.
-			mHideEffect = mGame.Content.Load<Effect>("Shaders/Disappear");
+			mHideEffect = mGame.Content.Load<Microsoft.Xna.Framework.Graphics.Effect>("Shaders/Disappear");
 			mDisappearOverlay = mGame.Content.Load<Texture2D>("Extras/FadeGradient");
 		}
 
