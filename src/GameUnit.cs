@@ -30,7 +30,7 @@ namespace Life_After_Death_Windows_Client
         public enum UNIT_STATE
         {
             /// <summary>
-            /// State values are cast to uint for ObjectState, so reordering these members changes
+            /// State values are cast to int for ObjectState, so reordering these members changes
             /// every stored or compared state number.
             /// </summary>
             DEAD = 0,
@@ -133,7 +133,7 @@ namespace Life_After_Death_Windows_Client
             // Health starts full: current and maximum both take maxHealth.
             mCurHealth = mMaxHealth = maxHealth;
             // Units start ALIVE; IsDead and DoDamage read this state.
-            mState = new ObjectState((uint)UNIT_STATE.ALIVE, this);
+            mState = new ObjectState((int)UNIT_STATE.ALIVE, this);
             mName = "GameUnit";
             mArmor = 0;
             mCanBeHitStunImmune = false;
@@ -343,7 +343,7 @@ namespace Life_After_Death_Windows_Client
                     new StaticSpriteTextEffect(LADGame.Game, mWorld, "Blocked", blockedTextPos, new Vector2(0, -2), 0.7f, 1);
                     // A successful block costs no health and moves the unit to BLOCK_HIT; the
                     // armor and effects below are skipped.
-                    mState.changeState((uint)UNIT_STATE.BLOCK_HIT, 0);
+                    mState.changeState((int)UNIT_STATE.BLOCK_HIT, 0);
                     return 0;
                 }
             }
@@ -398,7 +398,7 @@ namespace Life_After_Death_Windows_Client
                 e.RemoveEffect();
             }
             mCurEffects.Clear();
-            mState.changeState((uint)(UNIT_STATE.DEAD), 0);
+            mState.changeState((int)(UNIT_STATE.DEAD), 0);
         }
 
         /// <summary>
@@ -441,7 +441,7 @@ namespace Life_After_Death_Windows_Client
             if (mCurHealth < 0)
             {
                 mCurHealth = 0;
-                mState.changeState((uint)(UNIT_STATE.DEAD), 0);
+                mState.changeState((int)(UNIT_STATE.DEAD), 0);
             }
             if (mCurHealth > mMaxHealth)
             {
@@ -456,7 +456,7 @@ namespace Life_After_Death_Windows_Client
         {
             // forceStateChange is used so revival works from DEAD, which a normal transition may
             // refuse; health is refilled afterwards.
-            mState.forceStateChange((uint)UNIT_STATE.ALIVE);
+            mState.forceStateChange((int)UNIT_STATE.ALIVE);
             ResetHealth();
         }
 
