@@ -540,6 +540,11 @@ namespace Life_After_Death_Windows_Client
                 this.Locked = false;
             }
 
+            public void changeState(int state)
+            {
+                this.changeState(state, 0);
+            }
+
             public void changeState(int state, int numFrames)
             {
                 // Frames are turned into time at 30 fps, e.g. 3 frames are about 100 ms.
