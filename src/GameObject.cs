@@ -18,6 +18,39 @@ namespace Life_After_Death_Windows_Client
             Effect,
             WorldObject
         }
+
+        // Other names for the GameUnit.UNIT_STATE numbers: all objects share one int state machine.
+        public enum GameObjectState
+        {
+            STATE_DEAD = (int)GameUnit.UNIT_STATE.DEAD,
+            STATE_ENTER_TELEPORT = (int)GameUnit.UNIT_STATE.ALIVE,
+            STATE_IDLE = (int)GameUnit.UNIT_STATE.IDLE,
+            STATE_HITGROUND = (int)GameUnit.UNIT_STATE.STUNNED,
+            STATE_RUN = (int)GameUnit.UNIT_STATE.MOVING,
+            STATE_BLOCK = (int)GameUnit.UNIT_STATE.BLOCK,
+            STATE_FLINCH = (int)GameUnit.UNIT_STATE.FLINCH,
+            STATE_BLOCK_HIT = (int)GameUnit.UNIT_STATE.BLOCK_HIT
+        }
+
+        // ATTACK and KNOCKBACK take the slots that enemies never enter as BLOCK (5) and BLOCK_HIT (7).
+        public enum GAME_UNIT_STATE
+        {
+            DEAD = (int)GameUnit.UNIT_STATE.DEAD,
+            ALIVE = (int)GameUnit.UNIT_STATE.ALIVE,
+            IDLE = (int)GameUnit.UNIT_STATE.IDLE,
+            STUNNED = (int)GameUnit.UNIT_STATE.STUNNED,
+            MOVE = (int)GameUnit.UNIT_STATE.MOVING,
+            ATTACK = (int)GameUnit.UNIT_STATE.BLOCK,
+            FLINCH = (int)GameUnit.UNIT_STATE.FLINCH,
+            KNOCKBACK = (int)GameUnit.UNIT_STATE.BLOCK_HIT
+        }
+
+        // int names for the UNIT_STATE numbers, used uncast by EnemyAI.
+        public const int GO_STATE_DIE = (int)GameUnit.UNIT_STATE.DEAD;
+        public const int GO_STATE_IDLE = (int)GameUnit.UNIT_STATE.IDLE;
+        public const int GO_STATE_STUNNED = (int)GameUnit.UNIT_STATE.STUNNED;
+        public const int GO_STATE_MOVE = (int)GameUnit.UNIT_STATE.MOVING;
+        public const int GO_STATE_HITSTUN = (int)GameUnit.UNIT_STATE.FLINCH;
 		
         protected GameObjectType mType;   // our game object type..
         
