@@ -495,7 +495,7 @@ namespace Life_After_Death_Windows_Client
             foreach (GameObject obj in mObjects)
             {
                 obj.Update(gameTime);
-                if (obj.State.State == GameUnitState.DEAD)
+                if (obj.State.State == (int)GameUnit.UNIT_STATE.DEAD)
                 {
                     deadObjects.Add(obj);
                 }
@@ -846,7 +846,7 @@ namespace Life_After_Death_Windows_Client
                             && distanceToPosition <= range && 
                             (((position - obj.GetBoundingBoxCenter()).X > 0 && direction.X < 0)
                             || ((position - obj.GetBoundingBoxCenter()).X < 0 && direction.X > 0))
-                            && (includeDeadUnits || obj.State.State != GameUnitState.DEAD)
+                            && (includeDeadUnits || obj.State.State != (int)GameUnit.UNIT_STATE.DEAD)
                         select obj;
             return items.ToList<GameObject>();
         }
@@ -862,7 +862,7 @@ namespace Life_After_Death_Windows_Client
             if ((distanceToPlayer >= minRange && distanceToPlayer <= maxRange)
                 && (((position - player.Position).X > 0 && direction.X < 0)
                             || ((position - player.Position).X < 0 && direction.X > 0))
-                            && (includeDeadUnits || player.State.State != GameUnitState.DEAD))
+                            && (includeDeadUnits || player.State.State != (int)GameUnit.UNIT_STATE.DEAD))
             {
                 List<GameObject> playersList = new List<GameObject>();
                 playersList.Add(player);
@@ -886,7 +886,7 @@ namespace Life_After_Death_Windows_Client
             {
                 if (obj is GameUnit)
                 {
-                    if (!includeDeadUnits && obj.State.State == GameUnitState.DEAD)
+                    if (!includeDeadUnits && obj.State.State == (int)GameUnit.UNIT_STATE.DEAD)
                         continue;
 
                     if ((unitLimit != 0) && (unitsWithinRange.Count >= unitLimit))
@@ -912,7 +912,7 @@ namespace Life_After_Death_Windows_Client
             {
                 if (obj is GameUnit)
                 {
-                    if (!includeDeadUnits && obj.State.State == GameUnitState.DEAD)
+                    if (!includeDeadUnits && obj.State.State == (int)GameUnit.UNIT_STATE.DEAD)
                         continue;
 
                     if (srcRect.Contains(new Point((int) obj.Position.X, (int) obj.Position.Y)))
@@ -932,7 +932,7 @@ namespace Life_After_Death_Windows_Client
             {
                 if (obj is Enemy)
                 {
-                    if (!includeDeadUnits && obj.State.State == GameUnitState.DEAD)
+                    if (!includeDeadUnits && obj.State.State == (int)GameUnit.UNIT_STATE.DEAD)
                         continue;
 
                     Rectangle objBoundingBox = obj.GetBoundingBox();
@@ -957,7 +957,7 @@ namespace Life_After_Death_Windows_Client
             {
                 if (obj is Enemy)
                 {
-                    if (!includeDeadUnits && obj.State.State == GameUnitState.DEAD)
+                    if (!includeDeadUnits && obj.State.State == (int)GameUnit.UNIT_STATE.DEAD)
                         continue;
 
                     Rectangle objBoundingBox = obj.GetBoundingBox();
@@ -1003,11 +1003,11 @@ namespace Life_After_Death_Windows_Client
             // Right now checking obj-to-obj collision every frame, even if objects are on separate planes. Possibly worth optimizing.
             foreach (GameObject objA in mObjects)
             {
-                if (objA == null || !objA.Collidable || objA.State.State == GameUnitState.DEAD)
+                if (objA == null || !objA.Collidable || objA.State.State == (int)GameUnit.UNIT_STATE.DEAD)
                     continue;
                 foreach (GameObject objB in mObjects)
                 {
-                    if (objB == null || !objB.Collidable || objB == objA || objB.State.State == GameUnitState.DEAD)
+                    if (objB == null || !objB.Collidable || objB == objA || objB.State.State == (int)GameUnit.UNIT_STATE.DEAD)
                         continue;
 
                     ICollidable dynamic = objA;
@@ -1039,7 +1039,7 @@ namespace Life_After_Death_Windows_Client
                 ICollidable player = mPlayer;
                 // The player is handled here rather than in the pair loop, so each object is
                 // tested against the player once per frame. Throws if no player has been set.
-                if (mPlayer.State.State != GameUnitState.DEAD && objA.CheckCollision(player))
+                if (mPlayer.State.State != (int)GameUnit.UNIT_STATE.DEAD && objA.CheckCollision(player))
                 {
                     objA.OnCollision(player);
                     player.OnCollision(objA);
