@@ -870,6 +870,10 @@ namespace Life_After_Death_Windows_Client
             }
             return new List<GameObject>();
         }
+        public List<GameUnit> FindUnitsWithinRange(Vector2 position, float range)
+        {
+            return FindUnitsWithinRange(position, range, false);
+        }
         public List<GameUnit> FindUnitsWithinRange(Vector2 position, float range, bool includeDeadUnits)
         {
             return FindUnitsWithinRange(position, range, includeDeadUnits, 0);
@@ -925,6 +929,11 @@ namespace Life_After_Death_Windows_Client
             return unitsWithinRect;
         }
 
+        public List<GameUnit> FindCollidingEnemies(Rectangle srcRect)
+        {
+            return FindCollidingEnemies(srcRect, false);
+        }
+
         public List<GameUnit> FindCollidingEnemies(Rectangle srcRect, bool includeDeadUnits)
         {
             List<GameUnit> collidingUnits = new List<GameUnit>();
@@ -944,6 +953,11 @@ namespace Life_After_Death_Windows_Client
             }
 
             return collidingUnits;
+        }
+
+        public GameUnit FindClosestCollidingEnemy(Rectangle srcRect)
+        {
+            return FindClosestCollidingEnemy(srcRect, false);
         }
 
         /// <summary>
