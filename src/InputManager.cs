@@ -143,6 +143,11 @@ namespace Life_After_Death_Windows_Client
 
         // GamePad Methods
 
+        public bool IsButtonDown(Buttons button)
+        {
+            return IsButtonDown(button, null);
+        }
+
         public bool IsButtonDown(Buttons button, PlayerIndex? player)
         {
             PlayerIndex? playerIndex = null;
@@ -182,6 +187,11 @@ namespace Life_After_Death_Windows_Client
             return null;
         }
 
+        public bool IsButtonUp(Buttons button)
+        {
+            return IsButtonUp(button, null);
+        }
+
         public bool IsButtonUp(Buttons button, PlayerIndex? player)
         {
             PlayerIndex? playerIndex = null;
@@ -216,6 +226,11 @@ namespace Life_After_Death_Windows_Client
             }
 
             return null;
+        }
+
+        public bool IsButtonPressed(Buttons button)
+        {
+            return IsButtonPressed(button, null);
         }
 
         /// <summary>
