@@ -400,7 +400,7 @@ namespace Life_After_Death_Windows_Client
                                     pos.Y = go.GetBoundingBox().Y;
                                     // The "Immune" text is placed at the top of the target's
                                     // bounding box and floats up by 2 each step.
-                                    new StaticSpriteTextEffect (LADGame.Game, mWorld, "Immune", pos, new Vector2 (0, -2), 0.8F);
+                                    new StaticSpriteTextEffect (LADGame.Game, mWorld, "Immune", pos, new Vector2 (0, -2), 0.8F, 1f);
                                 }
 
                                 ((GameUnit)go).HitByAttack = true;
