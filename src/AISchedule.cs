@@ -17,6 +17,20 @@ namespace Life_After_Death_Windows_Client
             Offensive,
             Defensive
         }
+
+        // SawBotAI's and CorruptedHeavyAI's names. BaseMovement (wandering) is Evasive, as for
+        // TicketClassification.TACTICAL: a breather still follows it and it takes no attack slot.
+        public enum SchedulePriorities
+        {
+            DoNothing = ActionTypes.Null,
+            BaseMovement = ActionTypes.Evasive,
+            Ability = ActionTypes.Offensive
+        }
+
+        public AISchedule(AITask task, TimeSpan recoilTime)
+            : this(task, recoilTime, (int)ActionTypes.Null)
+        {
+        }
         
         public AISchedule(AITask task, TimeSpan recoilTime, int classification)
         {

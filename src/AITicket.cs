@@ -13,6 +13,22 @@ namespace Life_After_Death_Windows_Client
         AISchedule mSched;
         int mCurTask;
 
+        // The AISchedule.ActionTypes values as int constants, for switches on Classification.
+        public const int Null = (int)AISchedule.ActionTypes.Null;
+        public const int Involuntary = (int)AISchedule.ActionTypes.Involuntary;
+        public const int Evasive = (int)AISchedule.ActionTypes.Evasive;
+        public const int Offensive = (int)AISchedule.ActionTypes.Offensive;
+        public const int Defensive = (int)AISchedule.ActionTypes.Defensive;
+
+        // A breather is the recoil do-nothing ticket. TACTICAL (patrol/idle) counts as Evasive: not
+        // Null, so a breather still follows it, and not Offensive, so it takes no attack slot.
+        public static class TicketClassification
+        {
+            public const int BREATHER = Null;
+            public const int TACTICAL = Evasive;
+            public const int OFFENSIVE = Offensive;
+        }
+
         public AITicket(AISchedule sched)
         {
             mCurTask = 0;
@@ -73,7 +89,7 @@ namespace Life_After_Death_Windows_Client
                 // enemy to idle.
                 if (prevTask == mCurTask)
                 {
-                    ai.State.forceStateChange((int)WorldObject.ENEMY_STATE.IDLE);
+                    ai.State.forceStateChange((int)GameUnit.UNIT_STATE.IDLE);
                     Expired = true;
                     Ended = DateTime.Now;
                     return false;

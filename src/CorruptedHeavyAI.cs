@@ -118,7 +118,7 @@ namespace Life_After_Death_Windows_Client
             AISchedule bestSched = null;
 
             //are we still buffering?
-            if (DateTime.Now.CompareTo(prevTicket.Ended.Add(prevTicket.RecoilTime)) < 0 && prevTicket.Classification != AITicket.TICKET_TYPE.DRAINED)
+            if (DateTime.Now.CompareTo(prevTicket.Ended.Add(prevTicket.RecoilTime)) < 0 && prevTicket.Classification != AITicket.Null)
             {
                 //Have the heavy do nothing for the given recoil time
                 bestSched = new AISchedule(new AITask(Task_DoNothing, Cond_AfterReactionTime), prevTicket.RecoilTime, (int)AISchedule.SchedulePriorities.DoNothing);
