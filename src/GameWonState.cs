@@ -104,7 +104,7 @@ namespace Life_After_Death_Windows_Client
         {
                 // Switches to the main menu and goes straight to its credits instead of the plain
                 // menu.
-                MainMenuState mainMenu = (MainMenuState)mGame.changeState((int) ELADStateType.MAINMENU, false);
+                MainMenuState mainMenu = (MainMenuState)mGame.changeState(GameState.GAME_STATE_MAINMENU, false);
                 mainMenu.ShowCreditsHandler();
 
         }

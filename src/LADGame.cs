@@ -166,11 +166,11 @@ namespace Life_After_Death_Windows_Client
         {
             switch (newState)
             {
-                case GameState.GAME_OVER_STATE:
+                case GameState.GAME_STATE_GAMEOVER:
                     SoundManager.Controller.PlaySound("gameover");
                     SoundManager.Controller.PauseMusic();
                     break;
-                case GameState.MAIN_MENU_STATE:
+                case GameState.GAME_STATE_MAINMENU:
                     SoundManager.Controller.ChangeMusic("The Airhunter-allpowerallthetimeeee");
                     break;
                 default:
@@ -250,7 +250,7 @@ namespace Life_After_Death_Windows_Client
         {
             mInputManager.Update(gameTime);
             SoundManager.Controller.Update(gameTime);
-            GameRunningState runningState = (GameRunningState)mGameStates[GameState.GAME_RUNNING_STATE];
+            GameRunningState runningState = (GameRunningState)mGameStates[GameState.GAME_STATE_RUNNING];
             // Until the splash component reports it has finished, game states are not updated and
             // music stays paused.
             if (mSplash == null || mSplash.isFinished) 
@@ -269,17 +269,17 @@ namespace Life_After_Death_Windows_Client
                         System.Threading.ThreadPool.QueueUserWorkItem((state) =>
                         {
                             SoundManager.Controller.Load(Content);
-                            mGameStates[GameState.MAIN_MENU_STATE].LoadContent();
-                            mGameStates[GameState.GAME_RUNNING_STATE].LoadContent();
-                            mGameStates[GameState.GAME_OVER_STATE].LoadContent();
-                            mGameStates[GameState.GAME_WON_STATE].LoadContent();
+                            mGameStates[GameState.GAME_STATE_MAINMENU].LoadContent();
+                            mGameStates[GameState.GAME_STATE_RUNNING].LoadContent();
+                            mGameStates[GameState.GAME_STATE_GAMEOVER].LoadContent();
+                            mGameStates[GameState.GAME_STATE_WON].LoadContent();
                             runningState.LoadGameContent();
 
                             screenManager.Enabled = true;
                             screenManager.Visible = true;
                             // This is called from the worker thread, so mCurGameState is first set
                             // here, off the game thread.
-                            changeState(GameState.MAIN_MENU_STATE);
+                            changeState(GameState.GAME_STATE_MAINMENU);
 
                             SoundManager.Controller.PlayMusic();
                             mIsLoading = false;
@@ -331,7 +331,7 @@ namespace Life_After_Death_Windows_Client
         protected override void Draw(GameTime gameTime)
         {
             GraphicsDevice.Clear(Color.Black);
-            GameRunningState runningState = (GameRunningState)mGameStates[GameState.GAME_RUNNING_STATE];
+            GameRunningState runningState = (GameRunningState)mGameStates[GameState.GAME_STATE_RUNNING];
             
             Shaders.PostProcessShader.BeginDraw(this);
             if (mCameraShaking)

@@ -108,7 +108,7 @@ namespace Life_After_Death_Windows_Client.UI.Screens
                 ScreenManager.Instance.ExitLastScreens(3);
             }
 
-            LADGame.Game.changeState(GameState.GameStateType.Game_Status);
+            LADGame.Game.changeState(GameState.GAME_STATE_MAINMENU);
         }
 
         public override void LoadContent()
