@@ -588,11 +588,11 @@ namespace Life_After_Death_Windows_Client
             if(baseCurGameState is GameRunningState)
             {
                 // An empty GameMode or any other value allows every mode.
-                if (mRequirements.GameMode.Equals("VengefulDeath") && ((GameRunningState)baseCurGameState).GameMode != GameRunningState.GameModes.VengefulDeath)
+                if (mRequirements.GameMode.Equals("VengefulDeath") && ((GameRunningState)baseCurGameState).GameMode != GameRunningState.GAME_MODE_VENGEFULDEATH)
                 {
                     return false;
                 }
-                else if (mRequirements.GameMode.Equals("Normal") && ((GameRunningState)baseCurGameState).GameMode != GameRunningState.GameModes.Normal)
+                else if (mRequirements.GameMode.Equals("Normal") && ((GameRunningState)baseCurGameState).GameMode != GameRunningState.GAME_MODE_NORMAL)
                 {
                     return false;
                 }
