@@ -117,8 +117,8 @@ namespace Life_After_Death_Windows_Client
             Buttons dirButton1;
             Buttons dirButton2;
 
-            // Any value other than Vertical is treated as horizontal.
-            if (menuScrollDirection == MenuScreen.MenuScrollDirection.Vertical)
+            // Any value other than MenuScrollVertical is treated as horizontal.
+            if (menuScrollDirection == MenuScreen.MenuScrollDirection.MenuScrollVertical)
             {
                 //  Vertical
                 dirKey = Keys.Up;
@@ -150,7 +150,7 @@ namespace Life_After_Death_Windows_Client
             Buttons dirButton1;
             Buttons dirButton2;
 
-            if (menuScrollDirection == MenuScreen.MenuScrollDirection.Vertical)
+            if (menuScrollDirection == MenuScreen.MenuScrollDirection.MenuScrollVertical)
             {
                 //  Vertical
                 dirKey = Keys.Down;
