@@ -297,7 +297,7 @@ namespace Life_After_Death_Windows_Client
                     // MultipleWaveRule fires on multiples of WaveNumber inside MinWave..MaxWave,
                     // with 0 meaning no bound. For example, WaveNumber 3 and MinWave 6 fire on
                     // waves 6, 9 and 12, and a WaveNumber of 0 throws on the modulo.
-                    if ((rule.RuleType == WaveRule.WaveRuleType.SingleWaveRule && mWaveCount == rule.WaveNumber) ||
+                    if ((rule.RuleType == WaveRule.WaveRuleType.SpecificWaveRule && mWaveCount == rule.WaveNumber) ||
                         (rule.RuleType == WaveRule.WaveRuleType.MultipleWaveRule && (mWaveCount % rule.WaveNumber) == 0 && (rule.MinWave == 0 || mWaveCount >= rule.MinWave) && (rule.MaxWave == 0 || mWaveCount <= rule.MaxWave)))
                     {
                         // Tie-breaks: the first match wins, then a priority rule replaces a
@@ -311,7 +311,7 @@ namespace Life_After_Death_Windows_Client
                         {
                             mActiveWaveRule = rule;
                         }
-                        else if (mActiveWaveRule.RuleType == WaveRule.WaveRuleType.MultipleWaveRule && rule.RuleType == WaveRule.WaveRuleType.SingleWaveRule)
+                        else if (mActiveWaveRule.RuleType == WaveRule.WaveRuleType.MultipleWaveRule && rule.RuleType == WaveRule.WaveRuleType.SpecificWaveRule)
                         {
                             mActiveWaveRule = rule;
                         }

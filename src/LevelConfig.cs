@@ -303,7 +303,7 @@ namespace Life_After_Death_Windows_Client
 
                     // The number attribute has no default, so every WaveRule needs a parsable
                     // integer there. minwave and maxwave default to 0.
-                    WaveRule newRule = new WaveRule((ruleType.Equals("multiple") ? WaveRule.WaveRuleType.MULTIPLE : WaveRule.WaveRuleType.SPECIFIC), Int32.Parse(numberToAdd), priority, Int32.Parse(minWave), Int32.Parse(maxWave));
+                    WaveRule newRule = new WaveRule((ruleType.Equals("multiple") ? WaveRule.WaveRuleType.MultipleWaveRule : WaveRule.WaveRuleType.SpecificWaveRule), Int32.Parse(numberToAdd), priority, Int32.Parse(minWave), Int32.Parse(maxWave));
                     IEnumerable<XElement> actionGroupNodes = rule.Elements("ActionGroup");
                     foreach (XElement actionGroupNode in actionGroupNodes)
                     {
