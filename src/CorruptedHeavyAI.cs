@@ -25,7 +25,7 @@ namespace Life_After_Death_Windows_Client
             ai.Direction = dir;
 
             //switch poses
-            ai.State.changeState((int)Enemy.ACTION.Attack, 0);
+            ai.State.changeState((int)CorruptedHeavyEnemy.CORRUPTED_HEAVY_ENEMY_STATE.MELEE, 0);
 
             //announce the ability at the point that want to display it
             if (ai.CurAnimation.CurFrame == 9 && ai.CurAnimation.ChangedFrame)
@@ -46,7 +46,7 @@ namespace Life_After_Death_Windows_Client
             ai.SetYVelocity(0);
 
             //switch poses
-            ai.State.changeState((int)Player.ACTION.DrillAttack, 0);
+            ai.State.changeState((int)CorruptedHeavyEnemy.CORRUPTED_HEAVY_ENEMY_STATE.DRILL_ATTACK, 0);
 
             //announce the ability at the point that want to display it
             if (ai.CurAnimation.CurFrame == 15 && ai.CurAnimation.ChangedFrame)

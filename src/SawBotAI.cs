@@ -29,7 +29,7 @@ namespace Life_After_Death_Windows_Client
 
             // The pose is set every tick while the action runs, so the attack animation keeps
             // playing until Cond_AnimationEnding ends the task.
-            ai.State.changeState((int)Enemy.ACTION.Attack, 0);
+            ai.State.changeState((int)SawBotEnemy.SAWBOT_ENEMY_STATE.MELEE, 0);
 
             //announce the ability at the point that want to display it
             if (ai.CurAnimation.CurFrame == 9 && ai.CurAnimation.ChangedFrame)
@@ -48,9 +48,9 @@ namespace Life_After_Death_Windows_Client
         //Saw bot's wander task
         protected AIAction Task_Wander = (Microsoft.Xna.Framework.GameTime gameTime, Enemy ai) =>
         {
-            if (ai.State.State != (int)Enemy.ACTION.Walk)
+            if (ai.State.State != (int)GameUnit.UNIT_STATE.MOVING)
             {
-                ai.State.changeState((int)Enemy.ACTION.Walk);
+                ai.State.changeState((int)GameUnit.UNIT_STATE.MOVING);
             }
             //Move along the current direction
             ai.SetXVelocity(ai.Direction.X * 2.3f);

@@ -23,7 +23,7 @@ namespace Life_After_Death_Windows_Client
             unitDirection.Normalize();
             ai.Direction = unitDirection;
 
-            ai.State.changeState((int)TortureBotEnemy.TortureBotState.Attack, 0);
+            ai.State.changeState((int)TortureBotEnemy.TORTUREBOT_ENEMY_STATE.MELEE, 0);
 
             // Damage is applied once, on the frame the animation enters frame 9; ChangedFrame
             // keeps a frame held over several updates from hitting again.
@@ -39,7 +39,7 @@ namespace Life_After_Death_Windows_Client
 
         protected AIAction Task_Flip = new AIAction((gameTime, ai) =>
         {
-            if (ai.State.State != (int)TortureBotEnemy.TortureBotState.Flip)
+            if (ai.State.State != (int)TortureBotEnemy.TORTUREBOT_ENEMY_STATE.FLIP)
             {
                 // Picks left or right with equal odds; the negative Y velocity launches it upward.
                 int dir = LADGame.Game.RandomNumber.Next(0, 2) == 0 ? -1 : 1;
@@ -56,7 +56,7 @@ namespace Life_After_Death_Windows_Client
                     ai.AIState["InitialFlipPos"] = ai.Position;
                 }
 
-                ai.State.changeState((int)TortureBotEnemy.TortureBotState.Flip, 0);
+                ai.State.changeState((int)TortureBotEnemy.TORTUREBOT_ENEMY_STATE.FLIP, 0);
             }
         });
 
@@ -67,7 +67,7 @@ namespace Life_After_Death_Windows_Client
             // 201-in-1000 chance.
             Random rand = new Random();
             int randomNumber = rand.Next(1000);
-            return (randomNumber <= 200) && ai.State.State != (int)Enemy.BadState.Stunned;
+            return (randomNumber <= 200) && ai.State.State != (int)GameUnit.UNIT_STATE.STUNNED;
         };
 
         protected AICondition Cond_FlipRandom = (game, ai) =>
@@ -83,7 +83,7 @@ namespace Life_After_Death_Windows_Client
             if (ai.mReceivedDamage || ai.HitByAttack)
             {
                 // A bot in mid-flip doesn't flinch.
-                if (ai.CanFlinch() && !ai.IsHitStunImmune && ai.State.State != (int)TortureBotEnemy.TortureBotState.Flip)
+                if (ai.CanFlinch() && !ai.IsHitStunImmune && ai.State.State != (int)TortureBotEnemy.TORTUREBOT_ENEMY_STATE.FLIP)
                 {
                     return true;
                 }
