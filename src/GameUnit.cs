@@ -44,6 +44,14 @@ namespace Life_After_Death_Windows_Client
             NEXT
         };
 
+        // Numbered past every PLAYER_STATE (and so every enemy state), so they collide with none.
+        public enum UnitStates
+        {
+            ABILITY_USE = Player.PLAYER_STATE.PLAYER_STATE_NEXT,
+            DYING,
+            EXAMINING
+        };
+
         //Number of seconds after taking damage that gameUnit is immune to hitStun
         public static float HIT_STUN_IMMUNITY_DELAY = 2;
 

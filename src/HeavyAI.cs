@@ -23,7 +23,7 @@ namespace Life_After_Death_Windows_Client
                 Vector2 direction = player.Position - ai.Position;
                 direction.Normalize();
                 ai.Direction = direction;
-                ai.State.changeState((int)GameUnit.UnitStates.ABILITY_USE, 0);
+                ai.State.changeState((int)HeavyEnemy.HEAVY_ENEMY_STATE.MELEE, 0);
                 if (ai.CurAnimation.CurFrame == 9 && ai.CurAnimation.ChangedFrame)
                     {
                         // Targets are the players between the active ability's min and max range,

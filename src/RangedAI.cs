@@ -11,14 +11,14 @@ namespace Life_After_Death_Windows_Client
 
         /// <summary>
         /// Runs every tick while this task is active. The unit is held still and kept in the
-        /// ability-use state, and the shot fires once, on the tick the animation first reaches
+        /// ranged-attack state, and the shot fires once, on the tick the animation first reaches
         /// frame 5.
         /// </summary>
         protected AIAction RangedAttack = new AIAction(delegate(GameTime gameTime, Enemy ai)
             {
                 ai.SetXVelocity(0);
                 ai.SetYVelocity(0);
-                ai.State.changeState((int)GameUnit.UnitStates.ABILITY_USE, 0);
+                ai.State.changeState((int)RangedEnemy.RANGED_ENEMY_STATE.ATTACK_RANGED, 0);
                 // ChangedFrame limits this to a single call per pass through frame 5. Without it,
                 // every tick spent on that frame would try the ability again.
                 if (ai.CurAnimation.CurFrame == 5 && ai.CurAnimation.ChangedFrame)
