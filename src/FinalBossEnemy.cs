@@ -8,7 +8,7 @@ namespace Life_After_Death_Windows_Client
         public enum FINALBOSS_STATE
         {
             /// <summary>
-            /// Numbering starts at 11, which keeps these states apart from the GameUnit.State
+            /// Numbering starts at 11, which keeps these states apart from the GameUnit.UNIT_STATE
             /// values shared by the same state machine.
             /// </summary>
             ATTACK_SMASH = 11,
@@ -64,7 +64,7 @@ namespace Life_After_Death_Windows_Client
             // above 0.66 never returns the boss to phase 1.
             if (percentHealth <= .33f && Phase != 3)
             {
-                // The launch doors are marked closed when phase 3 begins, so the WALK state falls
+                // The launch doors are marked closed when phase 3 begins, so the IDLE state falls
                 // back to the plain idle animation.
                 LaunchDoorsOpen = false;
                 changed = true;
@@ -200,8 +200,8 @@ namespace Life_After_Death_Windows_Client
                         this.LaunchDoorsOpen = false;
                     }
                     break;
-                case (int)GameUnit.State.WALK:
-                    // While the doors are open, walking uses the open idle, so the doors do not
+                case (int)GameUnit.UNIT_STATE.IDLE:
+                    // While the doors are open, idling uses the open idle, so the doors do not
                     // seem to snap shut between missile states.
                     if (LaunchDoorsOpen)
                     {

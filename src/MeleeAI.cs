@@ -24,7 +24,7 @@ namespace Life_After_Death_Windows_Client
                     // player gets an invalid direction.
                     direction.Normalize();
                     ai.Direction = direction;
-                    ai.State.changeState((int)GameUnit.State.ATTACK, 0);
+                    ai.State.changeState((int)MeleeEnemy.MELEE_ENEMY_STATE.MELEE, 0);
                     if (ai.CurAnimation.CurFrame == 9 && ai.CurAnimation.ChangedFrame)
                     {
                         if (ai.Abilities["MeleeEnemyMelee"].Use(game, ai, 

@@ -36,7 +36,7 @@ namespace Life_After_Death_Windows_Client
             {
                 // Dead, dying, invulnerable and crystal targets are skipped, and so is the source,
                 // so a stunner never stuns itself.
-                if(target.IsDead || target is SafePointCrystal || target.Invulnerable || target.State.State == (int)GameUnit.State.DYING || mSource == target)
+                if(target.IsDead || target is SafePointCrystal || target.Invulnerable || target.State.State == (int)GameUnit.UnitStates.DYING || mSource == target)
                 {
                     continue;
                 }
@@ -48,10 +48,10 @@ namespace Life_After_Death_Windows_Client
                 {
                     continue;
                 }
-                // A unit already headed for DEAD is not forced into HURT, so the stun cannot undo
+                // A unit already headed for DEAD is not forced into STUNNED, so the stun cannot undo
                 // a death.
-                if(target.State.NextState != (int)GameUnit.State.DEAD)
-                    target.State.forceStateChange((int)GameUnit.State.HURT);
+                if(target.State.NextState != (int)GameUnit.UNIT_STATE.DEAD)
+                    target.State.forceStateChange((int)GameUnit.UNIT_STATE.STUNNED);
                 gameUnit.SetXVelocity(0);
                 gameUnit.SetYVelocity(0);
                 gameUnit.SetAnimation("Flinch", true);
@@ -102,11 +102,11 @@ namespace Life_After_Death_Windows_Client
             GameUnit gameUnit;
             foreach (GameObject target in mTargets)
             {
-                if (target.State.State == (int)GameUnit.State.DEAD)
+                if (target.State.State == (int)GameUnit.UNIT_STATE.DEAD)
                 {
                     continue;
                 }
-                // A player in VengefulDeathMode keeps their state and is not put back to WALK.
+                // A player in VengefulDeathMode keeps their state and is not put back to IDLE.
                 if (target is Player && ((Player)target).VengefulDeathMode)
                 {
                     continue;
@@ -118,8 +118,8 @@ namespace Life_After_Death_Windows_Client
                     continue;
                 }
                 target.CurAnimation.HoldLastFrame = false;
-                // Stunned units always come back in WALK, whatever state they had before the stun.
-                target.State.changeState((int)GameUnit.State.WALK, 0);
+                // Stunned units always come back in IDLE, whatever state they had before the stun.
+                target.State.changeState((int)GameUnit.UNIT_STATE.IDLE, 0);
             }
         }
 
