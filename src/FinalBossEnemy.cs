@@ -20,6 +20,19 @@ namespace Life_After_Death_Windows_Client
             ATTACK_MISSILE_CLOSE,
         };
 
+        // FinalBossAI's names. IDLE is the unit idle state, where Think shows Idle or OpenIdle.
+        public enum FinalBossStates
+        {
+            IDLE = (int)GameUnit.UNIT_STATE.IDLE,
+            COOKING = FINALBOSS_STATE.ATTACK_SMASH,
+            CHOP = FINALBOSS_STATE.ATTACK_CHOP,
+            LASER = FINALBOSS_STATE.ATTACK_LASER,
+            OPEN_MISSILE_LAUNCH = FINALBOSS_STATE.ATTACK_MISSILE_OPEN,
+            IDLE_MISSILE_OPEN = FINALBOSS_STATE.ATTACK_MISSILE_OPENIDLE,
+            MISSILE_LAUNCH = FINALBOSS_STATE.ATTACK_MISSILE_LAUNCH,
+            CLOSE_MISSILE_LAUNCH = FINALBOSS_STATE.ATTACK_MISSILE_CLOSE
+        };
+
         public static double FINALBOSS_TAUNT_INTERVAL = 30;
 
         public double LastTauntTime { get; set; }
