@@ -253,8 +253,8 @@ namespace Life_After_Death_Windows_Client
 
         protected AIAction Task_Patrol = new AIAction(delegate(GameTime gametime, Enemy ai)
         {
-            if (ai.State.State != (int)BaseHumanState.StateName.WALK)
-                ai.State.changeState((int)BaseHumanState.StateName.WALK, 0);
+            if (ai.State.State != (int)GameUnit.UNIT_STATE.MOVING)
+                ai.State.changeState((int)GameUnit.UNIT_STATE.MOVING, 0);
 
             // Speed is 1, so velocity equals the facing direction.
             ai.SetXVelocity(ai.Direction.X * 1); //multiply velocity by speed here

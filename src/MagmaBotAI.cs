@@ -12,7 +12,7 @@ namespace Life_After_Death_Windows_Client
         {
             ai.SetXVelocity(0);
             ai.SetYVelocity(0);
-            ai.State.changeState((int)BaseHumanState.StateName.ATTACK, 0);
+            ai.State.changeState((int)MagmaBotEnemy.MAGMABOT_ENEMY_STATE.ATTACK_RANGED, 0);
             // Frame 5 with ChangedFrame fires the ability once, on the tick that frame is entered,
             // not on every tick it is shown.
             if (ai.CurAnimation.CurFrame == 5 && ai.CurAnimation.ChangedFrame)
@@ -28,7 +28,7 @@ namespace Life_After_Death_Windows_Client
         {
             ai.SetXVelocity(0);
             ai.SetYVelocity(0);
-            ai.State.changeState((int)BaseHumanState.StateName.BATTLEREADY, 0);
+            ai.State.changeState((int)GameUnit.UNIT_STATE.IDLE, 0);
             Player player = ai.World.GetPlayer();
             Vector2 v = player.Position - ai.Position;
             v.Normalize();
