@@ -111,6 +111,16 @@ namespace Life_After_Death_Windows_Client
             }
         });
 
+        protected AIAction Task_Taunt_SendMessage = new AIAction(delegate(GameTime gameTime, Enemy ai)
+        {
+            // Runs every tick until its condition ends it; the unique overload queues the taunt
+            // only while it is not already pending or on screen.
+            if (LADGame.Game.CurGameState is GameRunningState)
+            {
+                ((GameRunningState)LADGame.Game.CurGameState).AddStatusMessage("Is that the best you can do?", Color.Red, true);
+            }
+        });
+
         protected AIAction Task_FinalBossDoNothing = new AIAction(delegate(GameTime gameTime, Enemy ai)
         {
             // State changes only when the idle pose doesn't match the doors, so a matching state
