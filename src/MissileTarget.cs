@@ -24,7 +24,7 @@ namespace Life_After_Death_Windows_Client
             : base(game, world)
         {
             mType = GameObjectType.WorldObject;
-            mState.changeState((int)WorldObject.WorldObjectState.Generic, 0);
+            mState.changeState((int)GAME_UNIT_STATE.ALIVE, 0);
             mPosition = position;
             mLastUpdate = 0.0;
             mStartTime = 0.0;
