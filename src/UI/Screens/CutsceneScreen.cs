@@ -18,6 +18,9 @@ namespace Life_After_Death_Windows_Client.UI.Screens
         /* Duration of a cutscene. */
         public static float CUTSCENE_DURATION = 5f;
 
+        /* Frame counts of cutscenes: the closing cutscene has closing_1..closing_4. */
+        public enum CUTSCENE_ACTIONS { SCENE_ClosingCutsceneCenter = 4 }
+
         /* Delegates for handling after the cutscene has ended. */
         public delegate void CutsceneHandlerDelegate(CutsceneScreen cutscene);
 
