@@ -24,6 +24,8 @@ namespace Life_After_Death_Windows_Client {
         protected const float ENEMY_CHASE_DISTANCE = 600f;
         protected const float ENEMY_FLEE_CHANCE = 0.25f;
         protected const float ENEMY_TURN_SPEED = 180f;
+        // DropshipAI passes it as changeState's frame count: 0, the change is immediate.
+        public const int DIR_NONE = 0;
         #endregion
         #region Enums
         /// <summary>
