@@ -39,9 +39,9 @@ namespace Life_After_Death_Windows_Client
         {
             // The pre-drop position and direction are captured only on the first tick of this
             // task, so later ticks cannot overwrite them with positions already partway down.
-            if (ai.State.State != Projectile.STATE_MOVING)
+            if (ai.State.State != GameObject.GO_STATE_MOVE)
             {
-                ai.State.changeState(Projectile.STATE_MOVING, Enemy.DIR_NONE);
+                ai.State.changeState(GameObject.GO_STATE_MOVE, Enemy.DIR_NONE);
 
                 // Entries from an earlier drop are removed first because Dictionary.Add throws on
                 // a duplicate key.
@@ -91,9 +91,9 @@ namespace Life_After_Death_Windows_Client
         {
             // Upward velocity is set only on entry; it stays in effect until Cond_AtPreDropPos
             // zeroes it.
-            if (ai.State.State != Projectile.STATE_MOVING)
+            if (ai.State.State != GameObject.GO_STATE_MOVE)
             {
-                ai.State.changeState(Projectile.STATE_MOVING, Enemy.DIR_NONE);
+                ai.State.changeState(GameObject.GO_STATE_MOVE, Enemy.DIR_NONE);
                 ai.NoClip = true;
 
                 ai.SetXVelocity(0.0f);
@@ -167,9 +167,9 @@ namespace Life_After_Death_Windows_Client
          */
         protected AIAction Task_StopMoving = new AIAction(delegate(GameTime gametime, Enemy ai)
         {
-            if (ai.State.State == Projectile.STATE_MOVING)
+            if (ai.State.State == GameObject.GO_STATE_MOVE)
             {
-                ai.State.changeState(Projectile.STATE_IDLE, Enemy.DIR_NONE);
+                ai.State.changeState(GameObject.GO_STATE_IDLE, Enemy.DIR_NONE);
             }
             ai.SetXVelocity(0.0f);
             ai.SetYVelocity(0.0f);
@@ -204,9 +204,9 @@ namespace Life_After_Death_Windows_Client
          */
         protected AIAction Task_DropEnemy = new AIAction(delegate(GameTime gameTime, Enemy ai)
         {
-            if (ai.State.State != DropshipAI.STATE_DROP_ENEMY)
+            if (ai.State.State != (int)DropshipEnemy.DROPSHIP_STATE.DROP)
             {
-                ai.State.changeState(DropshipAI.STATE_DROP_ENEMY, Enemy.DIR_NONE);
+                ai.State.changeState((int)DropshipEnemy.DROPSHIP_STATE.DROP, Enemy.DIR_NONE);
             }
 
             ai.SetXVelocity(0.0f);
@@ -275,9 +275,9 @@ namespace Life_After_Death_Windows_Client
         {
             // Clearing the flag here allows the next drop cycle to spawn again.
             ai.AIState.Remove("EnemyDropped");
-            if (ai.State.State != DropshipAI.STATE_DROP_ENEMY_FINISH)
+            if (ai.State.State != (int)DropshipEnemy.DROPSHIP_STATE.DROP_CLOSEDOORS)
             {
-                ai.State.changeState(DropshipAI.STATE_DROP_ENEMY_FINISH, Enemy.DIR_NONE);
+                ai.State.changeState((int)DropshipEnemy.DROPSHIP_STATE.DROP_CLOSEDOORS, Enemy.DIR_NONE);
             }
         });
 
@@ -286,9 +286,9 @@ namespace Life_After_Death_Windows_Client
          */
         protected AIAction Task_Patrol = new AIAction(delegate(GameTime gametime, Enemy ai)
         {
-            if (ai.State.State != Projectile.STATE_MOVING)
+            if (ai.State.State != GameObject.GO_STATE_MOVE)
             {
-                ai.State.changeState(Projectile.STATE_MOVING, Enemy.DIR_NONE);
+                ai.State.changeState(GameObject.GO_STATE_MOVE, Enemy.DIR_NONE);
             }
             // Clipping is re-enabled because the fly-on-screen and drop tasks may have left NoClip
             // set to true.
@@ -306,8 +306,8 @@ namespace Life_After_Death_Windows_Client
 
             // Direction is horizontal after the normalisation above, so the Y velocity always ends
             // up 0.
-            ai.SetXVelocity(ai.Direction.X * AI.XSPEED);
-            ai.SetYVelocity(ai.Direction.Y * AI.XSPEED);
+            ai.SetXVelocity(ai.Direction.X * ai.mMoveSpeed);
+            ai.SetYVelocity(ai.Direction.Y * ai.mMoveSpeed);
 
             /* Turn around if going to hit an edge. */
             Vector2 newXPos = ai.Position + ai.Velocity;
@@ -346,17 +346,17 @@ namespace Life_After_Death_Windows_Client
         /* Task that makes the ai fly back onscreen if not fully there. */
         protected AIAction Task_FlyOnScreen = new AIAction(delegate(GameTime gameTime, Enemy ai)
         {
-            if (ai.State.State != Projectile.STATE_MOVING)
+            if (ai.State.State != GameObject.GO_STATE_MOVE)
             {
-                ai.State.changeState(Projectile.STATE_MOVING, Enemy.DIR_NONE);
+                ai.State.changeState(GameObject.GO_STATE_MOVE, Enemy.DIR_NONE);
             }
             ai.NoClip = true;
             // The ship heads right when its X is left of the viewport and left otherwise, which
             // covers a ship hanging off the right edge.
             ai.Direction = new Vector2(ai.Position.X < ai.World.Viewport.Left ? 1 : -1, 0.0f);
 
-            ai.SetXVelocity(ai.Direction.X * AI.XSPEED);
-            ai.SetYVelocity(ai.Direction.Y * AI.XSPEED);
+            ai.SetXVelocity(ai.Direction.X * ai.mMoveSpeed);
+            ai.SetYVelocity(ai.Direction.Y * ai.mMoveSpeed);
         });
 
         /* Task that is executed when dropship has overstayed its welcome time and must
@@ -366,9 +366,9 @@ namespace Life_After_Death_Windows_Client
          */
         protected AIAction Task_FlyAway = new AIAction(delegate(GameTime gameTime, Enemy ai)
         {
-            if (ai.State.State != Projectile.STATE_MOVING)
+            if (ai.State.State != GameObject.GO_STATE_MOVE)
             {
-                ai.State.changeState(Projectile.STATE_MOVING, Enemy.DIR_NONE);
+                ai.State.changeState(GameObject.GO_STATE_MOVE, Enemy.DIR_NONE);
             }
             ai.NoClip = true;
 
@@ -382,8 +382,8 @@ namespace Life_After_Death_Windows_Client
                 ai.Direction = new Vector2(1.0f, 0.0f);
             }
 
-            ai.SetXVelocity(ai.Direction.X * AI.XSPEED);
-            ai.SetYVelocity(ai.Direction.Y * AI.XSPEED);
+            ai.SetXVelocity(ai.Direction.X * ai.mMoveSpeed);
+            ai.SetYVelocity(ai.Direction.Y * ai.mMoveSpeed);
 
             // The ship is removed only once its box no longer touches the world bounds at all, so
             // it disappears fully off screen.
@@ -404,11 +404,11 @@ namespace Life_After_Death_Windows_Client
             /* Simply patrols like other enemies until one of the 
              * subschedules becomes executable.
              */
-            Sched_Patrol = new AISchedule(new AITask(Task_Patrol, Enemy.Cond_NeverSatisfied), new TimeSpan(0, 0, 0, 2, 0), Projectile.STATE_MOVING); /* 2 seconds */
+            Sched_Patrol = new AISchedule(new AITask(Task_Patrol, Cond_NeverSatisfied), new TimeSpan(0, 0, 0, 2, 0), AITicket.Evasive); /* 2 seconds */
 
-            Sched_Patrol = new AISchedule(new AITask(Task_Patrol, Enemy.Cond_NeverSatisfied), new TimeSpan(0, 0, 0, 2, 0), Projectile.STATE_MOVING); /* 2 seconds */
+            Sched_Patrol = new AISchedule(new AITask(Task_Patrol, Cond_NeverSatisfied), new TimeSpan(0, 0, 0, 2, 0), AITicket.Evasive); /* 2 seconds */
             /* Setup the drop ai schedule */
-            Sched_Drop = new AISchedule(new AITask(Task_DoNothing, Enemy.Cond_After2Second), new TimeSpan(0, 0, 0, 2, 0), AI.AI_CLASS_ANGRY); /* 2 seconds */
+            Sched_Drop = new AISchedule(new AITask(Task_DoNothing, Cond_After2Second), new TimeSpan(0, 0, 0, 2, 0), AITicket.Offensive); /* 2 seconds */
 
             // The drop sequence: wait, descend into range, play the drop animation, pause, finish,
             // climb back to the saved height, then resume patrol. The climb relies on PreDropPos,
@@ -426,10 +426,10 @@ namespace Life_After_Death_Windows_Client
             Sched_Drop.AddTask(new AITask(Task_ResumePatrol, Cond_After1Second)); /* Waits a little moving, before checks if needs to drop */
 
             /* Setup the fly away ai schedule */
-            Sched_FlyAway = new AISchedule(new AITask(Task_FlyAway, Cond_NeverSatisfied), new TimeSpan(0, 0, 0, 0, 0), Projectile.STATE_MOVING); /* no delay */
+            Sched_FlyAway = new AISchedule(new AITask(Task_FlyAway, Cond_NeverSatisfied), new TimeSpan(0, 0, 0, 0, 0), AITicket.Evasive); /* no delay */
 
             /* Setup the fly on screen ai schedule */
-            Sched_FlyOnScreen = new AISchedule(new AITask(Task_FlyOnScreen, Cond_IsFullyOnScreen), new TimeSpan(0, 0, 0, 0, 0), Projectile.STATE_MOVING); /* no delay */
+            Sched_FlyOnScreen = new AISchedule(new AITask(Task_FlyOnScreen, Cond_IsFullyOnScreen), new TimeSpan(0, 0, 0, 0, 0), AITicket.Evasive); /* no delay */
 
             // Sub-schedules are added in the order off-screen, drop, fly-away. How that order is
             // weighed when more than one condition holds depends on AISchedule.
@@ -447,14 +447,14 @@ namespace Life_After_Death_Windows_Client
             // During the recoil window after a non-timid ticket, a timid wait schedule that can
             // flinch when hit is returned instead of the patrol. Because that schedule is itself
             // timid, the next request always goes back to patrolling.
-            if (now.CompareTo(prevTicket.Ended.Add(prevTicket.RecoilTime)) < 0 && prevTicket.Classification != AI.AI_CLASS_TIMID)
+            if (now.CompareTo(prevTicket.Ended.Add(prevTicket.RecoilTime)) < 0 && prevTicket.Classification != AITicket.Null)
             {
                 /* execute a react schedule */
-                retSched = new AISchedule(new AITask(Enemy.Task_DoNothing,
-                                                     Enemy.Cond_AfterReactionTime),
+                retSched = new AISchedule(new AITask(Task_DoNothing,
+                                                     Cond_AfterReactionTime),
                                           prevTicket.RecoilTime,
-                                          AI.AI_CLASS_TIMID);
-                retSched.AddSubSchedule(Sched_Flinch, Enemy.Cond_HitByPlayer);
+                                          AITicket.Null);
+                retSched.AddSubSchedule(Sched_Flinch, Cond_HitByPlayer);
                 return new AITicket(retSched);
             }
 
