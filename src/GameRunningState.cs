@@ -833,6 +833,11 @@ namespace Life_After_Death_Windows_Client
             {
                 mLearnAbilityScreen.Draw();
             }
+
+            if (mTipOverlay.IsVisible())
+            {
+                mTipOverlay.Draw();
+            }
         }
         /// <summary>
         /// Returns the current menu object (or null if none exists)

@@ -347,9 +347,9 @@ namespace Life_After_Death_Windows_Client
             mControllerVibrating = true;
 
             mControllerVibrateDuration = duration;
-            // Needs a controlling player; with none chosen, Value throws
-            // InvalidOperationException. Both motors get the same strength.
-            GamePad.SetVibration(mControllingPlayer.Value, amt, amt);
+            // With no controlling player chosen, pad One is asked (a no-op when none is attached).
+            // Both motors get the same strength.
+            GamePad.SetVibration(mControllingPlayer.GetValueOrDefault(), amt, amt);
         }
 
         /// <summary>   
@@ -360,8 +360,8 @@ namespace Life_After_Death_Windows_Client
             mControllerVibrating = false;
             mControllerVibrateStartTime = 0;
             mControllerVibrateDuration = 0;
-            // Also needs a controlling player, and Update calls this whenever a rumble runs out.
-            GamePad.SetVibration(mControllingPlayer.Value, 0.0f, 0.0f);
+            // Update calls this whenever a rumble runs out.
+            GamePad.SetVibration(mControllingPlayer.GetValueOrDefault(), 0.0f, 0.0f);
 
         }
         #endregion

@@ -1266,9 +1266,7 @@ namespace Life_After_Death_Windows_Client
                                     mPreFlinchState = (int)GameObjectState.STATE_DEAD;
 
                                     // Stops the vibration that DoDamage started.
-                                    // ControllingPlayer.Value requires a controlling player to be
-                                    // set.
-                                    GamePad.SetVibration(mInputManager.ControllingPlayer.Value, 0, 0);
+                                    GamePad.SetVibration(mInputManager.ControllingPlayer.GetValueOrDefault(), 0, 0);
                                 }
                             }
                             else if (mActiveAbility != null)
