@@ -65,7 +65,9 @@ namespace Life_After_Death_Windows_Client
         public LADGame()
         {
             this.graphics = new GraphicsDeviceManager(this);
-            this.graphics.PreferMultiSampling = true;
+            // No multisampling: the software GL under Xvfb offers no multisampled visual, and the
+            // device cannot be created when one is asked for.
+            this.graphics.PreferMultiSampling = false;
             
             Content.RootDirectory = "Content";
             this.RandomNumber = new Random();
