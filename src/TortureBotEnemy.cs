@@ -55,11 +55,11 @@ namespace Life_After_Death_Windows_Client
                             SetYVelocity(0f);
 
                             
-                            // Every other FLIP update reads InitialFlipPos, so it must be present
-                            // in AIState whenever FLIP runs outside this frame.
+                            // The stored flip position is dropped; the updates left on this
+                            // frame, before the AI ends the flip, find none and leave the bot still.
                             AIState.Remove("InitialFlipPos");
                         }
-                        else
+                        else if (AIState.ContainsKey("InitialFlipPos"))
                         {
                             //get the initial flip position since the intial start time
                             //it is the only position we ever want to worry about when flipping

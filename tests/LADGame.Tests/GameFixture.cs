@@ -1,0 +1,126 @@
+using System;
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.Threading;
+using System.Threading.Tasks;
+using Microsoft.Xna.Framework;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Life_After_Death_Windows_Client.Tests
+{
+    /// <summary>
+    /// One real LADGame for the whole run (under Xvfb), running its own loop on its own thread as
+    /// Program.Main runs it. Tests hand it actions that run between two frames, and wait on it.
+    /// </summary>
+    public class GameFixture : IDisposable
+    {
+        class Driver : GameComponent
+        {
+            public readonly ConcurrentQueue<Action> Actions = new ConcurrentQueue<Action>();
+            public Driver(Game game) : base(game) { }
+            public override void Update(GameTime gameTime)
+            {
+                Action action;
+                while (Actions.TryDequeue(out action))
+                    action();
+            }
+        }
+
+        readonly Thread mThread;
+        Driver mDriver;
+        Exception mCrash;
+
+        public LADGame Game { get; private set; }
+
+        public GameFixture()
+        {
+            var ready = new ManualResetEventSlim();
+            mThread = new Thread(() =>
+            {
+                try
+                {
+                    Game = new LADGame();
+                    mDriver = new Driver(Game);
+                    Game.Components.Add(mDriver);
+                    ready.Set();
+                    Game.Run();
+                }
+                catch (Exception e)
+                {
+                    mCrash = e;
+                    ready.Set();
+                }
+            });
+            mThread.Start();
+            ready.Wait();
+            WaitUntil(() => Game.CurGameState is MainMenuState && Game.screenManager.Enabled, 120);
+        }
+
+        internal GameRunningState Running
+        {
+            get { return (GameRunningState)Game.GameStates[GameState.GAME_STATE_RUNNING]; }
+        }
+
+        /// <summary>Runs f on the game's thread between two frames and returns its result.</summary>
+        public T OnGame<T>(Func<T> f)
+        {
+            var done = new TaskCompletionSource<T>();
+            mDriver.Actions.Enqueue(() =>
+            {
+                try { done.SetResult(f()); }
+                catch (Exception e) { done.SetException(e); }
+            });
+            while (!done.Task.Wait(100))
+            {
+                if (mCrash != null || !mThread.IsAlive)
+                    throw new Exception("the game stopped", mCrash);
+            }
+            return done.Task.Result;
+        }
+
+        public void OnGame(Action action)
+        {
+            OnGame(() => { action(); return true; });
+        }
+
+        public void WaitUntil(Func<bool> done, double seconds = 30)
+        {
+            Stopwatch watch = Stopwatch.StartNew();
+            while (!OnGame(done))
+            {
+                if (watch.Elapsed.TotalSeconds > seconds)
+                    throw new TimeoutException("the game did not get there in " + seconds + " s");
+                Thread.Sleep(20);
+            }
+        }
+
+        public void WaitSeconds(double seconds)
+        {
+            Thread.Sleep(TimeSpan.FromSeconds(seconds));
+            OnGame(() => true);
+        }
+
+        /// <summary>
+        /// Starts a fresh run as Play Game does after the opening cutscene, and waits for the level.
+        /// </summary>
+        public void StartRun()
+        {
+            OnGame(() => Game.changeState(GameState.GAME_STATE_RUNNING));
+            WaitUntil(() => !Running.IsLoadingLevel && Running.GetWorld().GetCurLevel() != null);
+        }
+
+        public void Dispose()
+        {
+            if (mThread.IsAlive)
+            {
+                mDriver.Actions.Enqueue(() => Game.Exit());
+                mThread.Join(10000);
+            }
+        }
+    }
+
+    [CollectionDefinition("Game")]
+    public class GameCollection : ICollectionFixture<GameFixture> { }
+}
