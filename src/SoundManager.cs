@@ -95,10 +95,10 @@ namespace Life_After_Death_Windows_Client
             string tempname2;
             char[] delimiterChars = { '.', '/', '\\' };
 
-            // These paths are joined with backslashes under the content root. Directory.Exists
-            // resolves them against the current working directory.
-            String strPathBank = Content.RootDirectory + "\\" + PATH_SOUND_BANK;
-            String strPathBGMus = Content.RootDirectory + "\\" + PATH_SOUND_BANK + PATHEXT_BGMUSIC;
+            // The folders are looked up under the content root beside the program, with the
+            // platform's separator, as the content manager finds them.
+            String strPathBank = Path.Combine(AppContext.BaseDirectory, Content.RootDirectory, PATH_SOUND_BANK);
+            String strPathBGMus = Path.Combine(strPathBank, PATHEXT_BGMUSIC.TrimStart('\\'));
 
             // A missing folder is skipped silently and leaves the bank empty.
             if (Directory.Exists(strPathBank))
