@@ -1,9 +1,12 @@
 using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using Life_After_Death_Windows_Client.UI.Screens;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -55,7 +58,9 @@ namespace Life_After_Death_Windows_Client.Tests
             });
             mThread.Start();
             ready.Wait();
-            WaitUntil(() => Game.CurGameState is MainMenuState && Game.screenManager.Enabled, 120);
+            // Loading ends with the main menu screen added (off the game thread).
+            WaitUntil(() => Game.CurGameState is MainMenuState && Game.screenManager.Enabled
+                && Game.screenManager.GetScreens().Any(s => s is MainMenuScreen), 120);
         }
 
         internal GameRunningState Running
@@ -109,6 +114,77 @@ namespace Life_After_Death_Windows_Client.Tests
         {
             OnGame(() => Game.changeState(GameState.GAME_STATE_RUNNING));
             WaitUntil(() => !Running.IsLoadingLevel && Running.GetWorld().GetCurLevel() != null);
+        }
+
+        /// <summary>The screen on top of the screen manager's stack (read it on the game thread).</summary>
+        public GameScreen Top
+        {
+            get { return Game.screenManager.GetScreens().LastOrDefault(); }
+        }
+
+        /// <summary>Waits until a T is the top screen and takes input, and returns it.</summary>
+        public T WaitTop<T>() where T : GameScreen
+        {
+            WaitUntil(() => Top is T && Top.ScreenState == ScreenState.Active);
+            return OnGame(() => (T)Top);
+        }
+
+        /// <summary>Presses each key on the game's display as a user does (xdotool).</summary>
+        public void Press(params Keys[] keys)
+        {
+            foreach (Keys key in keys)
+            {
+                KeyDown(key);
+                KeyUp(key);
+            }
+        }
+
+        /// <summary>Holds key down until the game has read it down, however slow its frames.</summary>
+        public void KeyDown(Keys key)
+        {
+            Xdotool("keydown " + (key == Keys.Enter ? "Return" : key.ToString()));
+            WaitUntil(() => Game.getInputManager().IsKeyDown(key));
+        }
+
+        public void KeyUp(Keys key)
+        {
+            Xdotool("keyup " + (key == Keys.Enter ? "Return" : key.ToString()));
+            WaitUntil(() => !Game.getInputManager().IsKeyDown(key));
+        }
+
+        static void Xdotool(string args)
+        {
+            using (Process p = Process.Start("xdotool", args))
+                p.WaitForExit();
+        }
+
+        /// <summary>Clears the screens and shows the main menu, as changeState(0) does.</summary>
+        public MainMenuScreen ToMainMenu()
+        {
+            OnGame(() =>
+            {
+                foreach (GameScreen s in Game.screenManager.GetScreens())
+                    Game.screenManager.RemoveScreen(s);
+                Game.changeState(GameState.GAME_STATE_MAINMENU);
+            });
+            return WaitTop<MainMenuScreen>();
+        }
+
+        /// <summary>Moves the main menu's selection to index with Up, as a user does.</summary>
+        public void Select(MainMenuScreen menu, int index)
+        {
+            while (OnGame(() => menu.SelectedEntryIndex) != index)
+                Press(Keys.Up);
+        }
+
+        /// <summary>Starts a fresh run from the keyboard: Play Game, then Esc past the cutscene.</summary>
+        public void PlayGame()
+        {
+            Select(ToMainMenu(), 0);
+            Press(Keys.Enter);
+            WaitTop<CutsceneScreen>();
+            Press(Keys.Escape);
+            WaitUntil(() => Game.CurGameState == Running && !Running.IsLoadingLevel);
         }
 
         public void Dispose()
