@@ -39,12 +39,17 @@ namespace Life_After_Death_Windows_Client.Tests
         }
 
         [Fact]
-        public void EscPausesOnlyWithoutATipAndThePausePopupResumesAndShowsHelp()
+        public void EscPausesOnlyWithoutATipOrCrystalAndThePausePopupResumesAndShowsHelp()
         {
             GameRunningState running = mFixture.Running;
             StartRunWithTip();
             mFixture.Press(Keys.Escape);
             Assert.False(mFixture.OnGame(() => running.IsPaused() || running.GetTipOverlay().IsVisible()));
+            // A safe-point crystal refuses pausing too; the same Esc leaves the safe point.
+            World world = running.GetWorld();
+            mFixture.OnGame(() => world.WaveController.SpawnSafePointCrystal("", SafePointMenu.SafePointMenuType.Powerup));
+            mFixture.Press(Keys.Escape);
+            Assert.False(mFixture.OnGame(() => running.IsPaused() || world.HasSafePointCrystal()));
 
             mFixture.Press(Keys.Escape);
             mFixture.WaitTop<PausePopupMenuScreen>();
