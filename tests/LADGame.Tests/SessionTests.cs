@@ -34,7 +34,9 @@ namespace Life_After_Death_Windows_Client.Tests
         void StartRunWithTip()
         {
             mFixture.PlayGame();
-            mFixture.WaitSeconds(1.5);
+            EnemyWaveController waves = mFixture.Running.GetWorld().WaveController;
+            mFixture.WaitUntil(() => waves.WaveCount == 1
+                && ScreenManager.GameTimeFromLastUpdate.TotalGameTime.TotalSeconds - waves.GetWaveStartTime() > 1);
             Assert.True(mFixture.OnGame(() => mFixture.Running.GetTipOverlay().IsVisible()));
         }
 
