@@ -7,8 +7,8 @@ namespace Life_After_Death_Windows_Client
 {
     /// <summary>
     /// Plays the frames startFrame..endFrame of a sprite sheet at a fixed rate. CurFrame counts
-    /// from the first frame played (0..NumFrames-1) and advances at most one frame per Update, so
-    /// callers waiting on a frame with ChangedFrame never miss it. A non-repeating animation stops
+    /// from the first frame played (0..NumFrames-1) and advances at most one frame per game frame,
+    /// so callers waiting on a frame with ChangedFrame never miss it. A non-repeating animation stops
     /// at its end: on the last frame when it holds it, else back on frame 0.
     /// </summary>
     public class Animation
@@ -29,6 +29,7 @@ namespace Life_After_Death_Windows_Client
         private bool mChangedFrame;
         private bool mRunning;
         private float mElapsed;
+        private TimeSpan mLastUpdateTime = TimeSpan.MinValue;
         private Rectangle mSourceRect;
 
         public Animation(string name, SpriteSheet sheet, SpriteBatch spriteBatch, int startFrame, int endFrame, float fps, float scale, bool repeat)
@@ -134,6 +135,11 @@ namespace Life_After_Death_Windows_Client
 
         public void Update(GameTime gameTime)
         {
+            // A second call in the same frame (the player also updates its animation in Run)
+            // changes nothing, so the frame a caller waits on is still marked as changed.
+            if (gameTime.TotalGameTime == mLastUpdateTime)
+                return;
+            mLastUpdateTime = gameTime.TotalGameTime;
             mChangedFrame = false;
             if (!mRunning)
                 return;

@@ -8,7 +8,13 @@ namespace Life_After_Death_Windows_Client.Tests
 {
     public class AnimationTests
     {
-        static readonly GameTime Tick = new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(0.1));
+        static double sClock;
+
+        static GameTime Tick(double seconds = 0.1)
+        {
+            sClock += seconds;
+            return new GameTime(TimeSpan.FromSeconds(sClock), TimeSpan.FromSeconds(seconds));
+        }
 
         static SpriteSheet Sheet(int frames)
         {
@@ -31,13 +37,18 @@ namespace Life_After_Death_Windows_Client.Tests
             var anim = Play(false, false);
             Assert.Equal(3, anim.NumFrames);
             Assert.Equal(new Rectangle(20, 0, 10, 20), anim.SourceRect);
-            anim.Update(Tick);
+            anim.Update(Tick());
             Assert.True(anim.ChangedFrame);
             Assert.Equal(1, anim.CurFrame);
             Assert.Equal(30, anim.SourceRect.X);
-            anim.Update(new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(0.01)));
+            anim.Update(Tick(0.01));
             Assert.False(anim.ChangedFrame);
             Assert.Equal(1, anim.CurFrame);
+            GameTime frame = Tick();
+            anim.Update(frame);
+            anim.Update(frame);
+            Assert.True(anim.ChangedFrame);
+            Assert.Equal(2, anim.CurFrame);
         }
 
         [Fact]
@@ -45,7 +56,7 @@ namespace Life_After_Death_Windows_Client.Tests
         {
             var anim = Play(false, false);
             var held = Play(false, true);
-            for (int i = 0; i < 3; i++) { anim.Update(Tick); held.Update(Tick); }
+            for (int i = 0; i < 3; i++) { anim.Update(Tick()); held.Update(Tick()); }
             Assert.False(anim.IsRunning());
             Assert.Equal(0, anim.CurFrame);
             Assert.False(held.IsRunning());
@@ -56,7 +67,7 @@ namespace Life_After_Death_Windows_Client.Tests
         public void RepeatingAnimationWrapsAndKeepsRunning()
         {
             var anim = Play(true, false);
-            for (int i = 0; i < 3; i++) anim.Update(Tick);
+            for (int i = 0; i < 3; i++) anim.Update(Tick());
             Assert.True(anim.IsRunning());
             Assert.Equal(0, anim.CurFrame);
             Assert.True(anim.ChangedFrame);
@@ -67,10 +78,10 @@ namespace Life_After_Death_Windows_Client.Tests
         {
             var anim = Play(false, false, true);
             Assert.Equal(40, anim.SourceRect.X);
-            anim.Update(Tick);
+            anim.Update(Tick());
             Assert.Equal(30, anim.SourceRect.X);
             anim.Stop();
-            anim.Update(Tick);
+            anim.Update(Tick());
             Assert.Equal(1, anim.CurFrame);
             anim.Reset();
             Assert.Equal(0, anim.CurFrame);
