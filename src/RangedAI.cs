@@ -46,8 +46,9 @@ namespace Life_After_Death_Windows_Client
             // given.
             Sched_Attack = new AISchedule(new AITask(Task_ChasePlayer, Cond_PlayerIsInRange), new TimeSpan(0, 0, 0, 1, 0), 3);
             Sched_Attack.AddTask(new AITask(Task_ChasePlayerVertical, Cond_PlayerIsInRangeVertical));
-            // An empty action, so this step is only a one-second pause before the attack begins.
-            Sched_Attack.AddTask(new AITask(delegate(GameTime gameTime, Enemy ai) { }, Cond_After1Second));
+            // A one-second pause, standing still and turning to the player, before the attack
+            // begins.
+            Sched_Attack.AddTask(new AITask(Task_FacePlayer, Cond_After1Second));
             Sched_Attack.AddTask(new AITask(RangedAttack, Cond_AnimationEnding));
             // Being hit by the player can break into the attack with the flinch schedule.
             Sched_Attack.AddSubSchedule(Sched_Flinch, Cond_HitByPlayer);
