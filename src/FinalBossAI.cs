@@ -114,7 +114,10 @@ namespace Life_After_Death_Windows_Client
         protected AIAction Task_Taunt_SendMessage = new AIAction(delegate(GameTime gameTime, Enemy ai)
         {
             // Runs every tick until its condition ends it; the unique overload queues the taunt
-            // only while it is not already pending or on screen.
+            // only while it is not already pending or on screen. The boss stands still meanwhile,
+            // or the chase's velocity carries it off the line it just reached.
+            ai.SetXVelocity(0);
+            ai.SetYVelocity(0);
             if (LADGame.Game.CurGameState is GameRunningState)
             {
                 ((GameRunningState)LADGame.Game.CurGameState).AddStatusMessage("Is that the best you can do?", Color.Red, true);
@@ -333,6 +336,7 @@ namespace Life_After_Death_Windows_Client
             Sched_PhaseOne.AddSubSchedule(Sched_Die, Cond_HealthBelowZero); // if dead, kill yourself
             Sched_PhaseOne.AddSubSchedule(Sched_Chop, Cond_PlayerIsInRange); // if near player, chop him          
             Sched_PhaseOne.AddSubSchedule(Sched_Laser, Cond_DoLaserAttack); // random chance of doing a laze
+            Sched_PhaseOne.AddSubSchedule(Sched_Smash, Cond_DoSmashAttack); // random chance of a smash while the player keeps away
 
             //Phase Two
             Sched_PhaseTwo = new AISchedule(new AITask(Task_FinalBossDoNothing, Cond_After1Second), new TimeSpan(0, 0, 0, 0, 0), (int)AITicket.TicketClassification.OFFENSIVE);

@@ -154,6 +154,8 @@ namespace Life_After_Death_Windows_Client
         {
             UpdatePhase(gameTime);
             Player player = mWorld.GetPlayer();
+            // Faces the player, since the chop and the laser only find a player on the side faced.
+            mDirection.X = player.Position.X < mPosition.X ? -1 : 1;
 
             switch (mState.State)
             {
