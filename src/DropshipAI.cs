@@ -431,8 +431,10 @@ namespace Life_After_Death_Windows_Client
             /* Setup the fly on screen ai schedule */
             Sched_FlyOnScreen = new AISchedule(new AITask(Task_FlyOnScreen, Cond_IsFullyOnScreen), new TimeSpan(0, 0, 0, 0, 0), AITicket.Evasive); /* no delay */
 
-            // Sub-schedules are added in the order off-screen, drop, fly-away. How that order is
-            // weighed when more than one condition holds depends on AISchedule.
+            // Sub-schedules are added in the order death, off-screen, drop, fly-away. How that
+            // order is weighed when more than one condition holds depends on AISchedule.
+            Sched_Patrol.AddSubSchedule(Sched_Die, Cond_HealthBelowZero);
+            Sched_Drop.AddSubSchedule(Sched_Die, Cond_HealthBelowZero);
             Sched_Patrol.AddSubSchedule(Sched_FlyOnScreen, Cond_IsOffScreen);
             Sched_Patrol.AddSubSchedule(Sched_Drop, Cond_CanDrop);
             Sched_Patrol.AddSubSchedule(Sched_FlyAway, Cond_FlyAway);
