@@ -250,10 +250,15 @@ namespace Life_After_Death_Windows_Client
             }
 
             // Records the first moment the field is empty; the zero check keeps the timestamp from
-            // being overwritten on later frames.
+            // being overwritten on later frames, and living enemies clear it, so it marks the last
+            // kill.
             if (mWaveCount > 0 && mCurEnemies.Count == 0 && mLastEnemiesKillTime == 0.0)
             {
                 mLastEnemiesKillTime = gameTime.TotalGameTime.TotalSeconds;
+            }
+            else if (mCurEnemies.Count > 0)
+            {
+                mLastEnemiesKillTime = 0.0;
             }
             
             // Start the next round if the enemy count is zero
