@@ -128,10 +128,11 @@ namespace Life_After_Death_Windows_Client
         /// </summary>
         public int ModifyPowerGain(GameUnit.GameUnitPower powerType, int amount)
         {
-            if (powerType == GameUnit.GameUnitPower.DeathEnergy)
+            if (powerType == GameUnit.GameUnitPower.DeathEnergy && amount > 0)
             {
-                // The result is cut down to a whole number, so 5 energy at a modifier of 1.2 gives
-                // 6, and 1 energy at 1.3 gives 1.
+                // Only gains are raised, so a purchase still costs its price. The result is cut
+                // down to a whole number, so 5 energy at a modifier of 1.2 gives 6, and 1 energy
+                // at 1.3 gives 1.
                 return (int)(amount * mDeathEnergyGainModifier);
             }
 
