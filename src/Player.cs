@@ -1998,8 +1998,7 @@ namespace Life_After_Death_Windows_Client
                     }
                 }
 
-                //make animation progress
-                this.mCurAnimation.Update(gameTime);
+                // The animation progresses once per frame in GameObject.Update, after Think.
 
                 //base implementation of run
                 base.Run(gameTime);
