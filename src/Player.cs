@@ -1756,7 +1756,7 @@ namespace Life_After_Death_Windows_Client
                 // Glancing armor charge state...
                 case (int)PLAYER_STATE.CHARGE_GLANCING_ARMOR:
                     {
-                        if (!mAbilities["GlancingArmor"].IsCharging() &&
+                        if (!mAbilities["GlancingArmor"].IsCharging() && !mAbilities["GlancingArmor"].IsFullyCharged() &&
                             mAbilities["GlancingArmor"].CanUse(gameTime, this, new List<GameObject>()))
                         {
                             Animation chargeAnimation = mAbilities["GlancingArmor"].GetAnimation("AbilityCharge");
@@ -1804,7 +1804,7 @@ namespace Life_After_Death_Windows_Client
                     {
                         // Ground drill starts charging and pays its cost on entering the state,
                         // with no CanUse check here; the press handler has already checked it.
-                        if (!mAbilities["GroundDrill"].IsCharging())
+                        if (!mAbilities["GroundDrill"].IsCharging() && !mAbilities["GroundDrill"].IsFullyCharged())
                         {
                             Animation chargeAnimation = mAbilities["GroundDrill"].GetAnimation("AbilityCharge");
                             this.changeAnimationSequence(chargeAnimation);
@@ -1900,7 +1900,7 @@ namespace Life_After_Death_Windows_Client
                 // Go into notebombs charge animation state
                 case (int)PLAYER_STATE.ATTACK_CHARGE_NOTEBOMB:
                     {
-                        if (!mAbilities["MusicManNoteBomb"].IsCharging())
+                        if (!mAbilities["MusicManNoteBomb"].IsCharging() && !mAbilities["MusicManNoteBomb"].IsFullyCharged())
                         {
                             this.changeAnimationSequence("AbilityCharge");
                             mAbilities["MusicManNoteBomb"].StartCharging(gameTime.TotalGameTime.TotalSeconds);
