@@ -92,6 +92,8 @@ namespace Life_After_Death_Windows_Client.Tests
 
         public void WaitUntil(Func<bool> done, double seconds = 30)
         {
+            // A loaded machine runs the game slower than real time, so no wait is shorter than 10 s.
+            seconds = Math.Max(seconds, 10);
             Stopwatch watch = Stopwatch.StartNew();
             while (!OnGame(done))
             {
