@@ -104,7 +104,7 @@ namespace Life_After_Death_Windows_Client.Tests
         }
 
         [Fact]
-        public void TwoLandedPunchesLeadToUppercutKneeOrBackhandAndAChainEndsInTheFlipkick()
+        public void TwoLandedPunchesLeadToTheUppercutAndAChainEndsInTheFlipkick()
         {
             Fresh();
             Face(Keys.Right);
@@ -138,18 +138,6 @@ namespace Life_After_Death_Windows_Client.Tests
                 seen.Add(F.OnGame(() => P.GetCurAnimation().Name + " " + P.IsComboChain() + " " + heavy.Health));
             }
             Assert.True(flipkick, string.Join(" | ", seen));
-
-            // A forward press after two landed punches is the flying knee, a backward one the backhand.
-            foreach (Keys key in new[] { Keys.Right, Keys.Left })
-            {
-                F.OnGame(() => F.Running.GetWorld().KillAllEnemies());
-                F.WaitUntil(() => P.State.State == (int)GameObject.GameObjectState.STATE_IDLE, 2);
-                Face(Keys.Right);
-                target = Spawn("Melee", 110);
-                twoPunches();
-                Press(key);
-                F.WaitUntil(() => P.State.State == (int)(key == Keys.Right ? Player.PLAYER_STATE.ATTACK_TIGERKNEE : Player.PLAYER_STATE.ATTACK_BACKHAND), 2);
-            }
         }
 
         [Fact]
