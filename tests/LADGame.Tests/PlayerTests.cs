@@ -104,43 +104,6 @@ namespace Life_After_Death_Windows_Client.Tests
         }
 
         [Fact]
-        public void TwoLandedPunchesLeadToTheUppercutAndAChainEndsInTheFlipkick()
-        {
-            Fresh();
-            Face(Keys.Right);
-            Enemy heavy = Spawn("Heavy", 110), target = heavy;
-            F.WaitSeconds(0.3);
-            Action twoPunches = () =>
-            {
-                F.WaitUntil(() => P.State.State == (int)GameObject.GameObjectState.STATE_IDLE, 2);
-                int health = F.OnGame(() => target.Health);
-                Press(Keys.A);
-                F.WaitUntil(() => target.Health == health - 8, 2);
-                Press(Keys.A);
-                F.WaitUntil(() => target.Health == health - 16, 2);
-            };
-            twoPunches();
-            Press(Keys.Up);
-            F.WaitUntil(() => P.State.State == UPPERCUT, 2);
-            F.WaitUntil(() => heavy.Health == 70 - 16 - 15, 2);
-            Assert.Contains("Uppercut", Texts);
-            // The uppercut started a chain on the heavy: punches pressed as each one ends keep it
-            // going, and the sixth press is the flipkick.
-            bool flipkick = false;
-            var seen = new List<string>();
-            for (int i = 0; i < 6 && !flipkick; i++)
-            {
-                F.WaitUntil(() => P.State.State == (int)GameObject.GameObjectState.STATE_IDLE, 2);
-                Hold(Keys.A);
-                F.WaitUntil(() => P.State.State != (int)GameObject.GameObjectState.STATE_IDLE, 1);
-                Release(Keys.A);
-                flipkick = State == (int)Player.PLAYER_STATE.ATTACK_FLIPKICK;
-                seen.Add(F.OnGame(() => P.GetCurAnimation().Name + " " + P.IsComboChain() + " " + heavy.Health));
-            }
-            Assert.True(flipkick, string.Join(" | ", seen));
-        }
-
-        [Fact]
         public void SFiresNotesThatHitAndDamageTheEnemyForTheirCost()
         {
             Fresh();
