@@ -7,8 +7,7 @@ namespace Life_After_Death_Windows_Client
     class MissileTarget : GameObject, Drawable
     {
         /// <summary>
-        /// The warning lasts a random time between 0 and HIGH - LOW seconds (here up to 1 s); LOW
-        /// isn't added to the delay.
+        /// The warning lasts a random time between LOW and HIGH seconds.
         /// </summary>
         public static float MISSILE_TARGET_DURATION_LOW = 1f; // blank warning time
         public static float MISSILE_TARGET_DURATION_HIGH = 2f; // blank warning time
@@ -30,8 +29,8 @@ namespace Life_After_Death_Windows_Client
             mStartTime = 0.0;
             
             mVisible = true;
-            // Example: NextDouble 0.4 gives 0.4 * (2 - 1) = 0.4 seconds.
-            mDuration = (float)LADGame.Game.RandomNumber.NextDouble() * (MISSILE_TARGET_DURATION_HIGH - MISSILE_TARGET_DURATION_LOW);
+            // Example: NextDouble 0.4 gives 1 + 0.4 * (2 - 1) = 1.4 seconds.
+            mDuration = MISSILE_TARGET_DURATION_LOW + (float)LADGame.Game.RandomNumber.NextDouble() * (MISSILE_TARGET_DURATION_HIGH - MISSILE_TARGET_DURATION_LOW);
 
             mSource = source;
 
