@@ -281,14 +281,17 @@ namespace Life_After_Death_Windows_Client.Tests
                 F.OnGame(() => { W.HideAllSafePointCrystals(); W.AddGameObject(new LavaPuddle(P.Position, F.Game, W)); });
                 AssertEveryOneAndAHalfSeconds(Hits(3.4), 2); // after the hit on landing
 
+                MissileTarget target = null;
                 int before = F.OnGame(() =>
                 {
                     Enemy boss = Enemy.CreateEnemy(F.Game, W, new Vector2(1100, 560), Enemy.EnemyConfigs["FinalBoss"], W.WaveController);
                     W.SetCurBoss(null);
                     P.Position = new Vector2(300, 560); // off the puddle
-                    new MissileTarget(P.Position, boss, F.Game, W);
+                    target = new MissileTarget(P.Position, boss, F.Game, W);
                     return DamageTaken();
                 });
+                F.WaitSeconds(0.9);
+                Assert.False(F.OnGame(() => target.IsDead)); // the marker shows for at least a second
                 F.WaitUntil(() => DamageTaken() > before, 4);
                 Assert.Equal(before + 15, F.OnGame(() => DamageTaken()));
             });
