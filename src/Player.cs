@@ -2878,7 +2878,7 @@ namespace Life_After_Death_Windows_Client
                 mCurHealth = mMaxHealth;
 
                 // Reset input.
-                mInputLeft = mInputRight = mInputUp = mInputDown = false;
+                mInputLeft = mInputRight = mInputUp = mInputDown = mInputChargeSpecial = false;
 
                 // Loading this level resets stats, powerups, effects, attack tuning and learned
                 // abilities to their starting values, so it acts as the start of a new run.
