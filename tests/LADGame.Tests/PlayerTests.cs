@@ -130,9 +130,9 @@ namespace Life_After_Death_Windows_Client.Tests
             P = F.OnGame(() => F.Running.GetPlayer());
             Play(() => F.Running.GetTipOverlay().IsVisible(), Tap(Keys.Escape),
                 () => F.Running.GetWorld().NumAliveEnemies == 2 || ++frames > 240,
-                Do(() => F.Running.GetWorld().KillAllEnemies()),
-                // The dead drop their orbs as they leave the world, which holds them a frame.
-                () => !Objects.OfType<Enemy>().Any() && ++settled > 2,
+                // An enemy dies on the Think after its damage, which a ticket change can skip, so
+                // the kill repeats; the dead drop their orbs as they leave, a frame before they show.
+                () => { F.Running.GetWorld().KillAllEnemies(); return !Objects.OfType<Enemy>().Any() && ++settled > 2; },
                 Do(() =>
                 {
                     Objects.RemoveAll(o => o is PowerupItem);
