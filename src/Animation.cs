@@ -135,8 +135,8 @@ namespace Life_After_Death_Windows_Client
 
         public void Update(GameTime gameTime)
         {
-            // A second call in the same frame (the player also updates its animation in Run)
-            // changes nothing, so the frame a caller waits on is still marked as changed.
+            // A second call in the same frame (projectiles, pickups and other objects also update
+            // their animation in Run) changes nothing, so a frame waited on stays marked as changed.
             if (gameTime.TotalGameTime == mLastUpdateTime)
                 return;
             mLastUpdateTime = gameTime.TotalGameTime;
