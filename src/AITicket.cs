@@ -77,8 +77,8 @@ namespace Life_After_Death_Windows_Client
             }
             int prevTask;
             AISchedule sched;
-            // Compares only time of day, so the check can differ across midnight.
-            if (DateTime.Now.TimeOfDay.TotalMilliseconds < Started.TimeOfDay.TotalMilliseconds)
+            // Compares the full date and time, so a task started before midnight still runs after it.
+            if (DateTime.Now.CompareTo(Started) < 0)
             {
                 return false;
             }
