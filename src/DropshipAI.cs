@@ -316,7 +316,7 @@ namespace Life_After_Death_Windows_Client
             // until the next tick.
             Rectangle futureBox = ai.GetBoundingBox();
             futureBox.X = (int)(newXPos.X - futureBox.Width / 2);
-            futureBox.Y = (int)(newXPos.Y + futureBox.Height);
+            futureBox.Y = (int)(newXPos.Y - futureBox.Height);
 
             if (!ai.World.IsBoundingBoxInWorldBounds(futureBox))
             {
