@@ -407,7 +407,7 @@ namespace Life_After_Death_Windows_Client
 		
 		public virtual void Die()
 		{
-			mState.changeState(0, 0); // dead state
+			mState.forceStateChange(0); // dead state, even while a timed change is pending
 		}
 
 
@@ -527,7 +527,7 @@ namespace Life_After_Death_Windows_Client
                 }				
 
 				// debug draw of our bounding box
-				RectangleShape bbox = new RectangleShape(mBoundingBox, Color.Green, 2, mGame);
+				RectangleShape bbox = new RectangleShape(new Rectangle(mBoundingBox.X - viewport.X, mBoundingBox.Y - viewport.Y, mBoundingBox.Width, mBoundingBox.Height), Color.Green, 2, mGame);
 
 				//debug draw of our object center
 				Rectangle objectCenter = new Rectangle((int)mPosition.X-2, (int)mPosition.Y-2, 2, 2);
@@ -590,9 +590,9 @@ namespace Life_After_Death_Windows_Client
                 // forceStateChange to override.
                 if (!Locked)
                 {
-                    // Uses wall-clock time of day, so a pause in game time does not delay the
-                    // change, and the timer can misfire around midnight.
-                    m_dtoggleTime = DateTime.Now.TimeOfDay.TotalMilliseconds + milliseconds;
+                    // Uses wall-clock time (UTC, in milliseconds), so a pause in game time does
+                    // not delay the change, and the deadline does not wrap at midnight.
+                    m_dtoggleTime = DateTime.UtcNow.Ticks / (double)TimeSpan.TicksPerMillisecond + milliseconds;
                     this.ToggleState();
                     m_iNextState = state;
                 }
@@ -604,7 +604,7 @@ namespace Life_After_Death_Windows_Client
             {
                 // The new state is applied on the first update after the deadline, which also
                 // unlocks it.
-                if (DateTime.Now.TimeOfDay.TotalMilliseconds > m_dtoggleTime && Locked)
+                if (DateTime.UtcNow.Ticks / (double)TimeSpan.TicksPerMillisecond > m_dtoggleTime && Locked)
                 {
                     State = m_iNextState;
                     ChangedStateThisFrame = true;

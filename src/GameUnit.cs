@@ -406,7 +406,7 @@ namespace Life_After_Death_Windows_Client
                 e.RemoveEffect();
             }
             mCurEffects.Clear();
-            mState.changeState((int)(UNIT_STATE.DEAD), 0);
+            mState.forceStateChange((int)(UNIT_STATE.DEAD));
         }
 
         /// <summary>
@@ -443,13 +443,12 @@ namespace Life_After_Death_Windows_Client
         /// </summary> 
         public void AdjustHealth(int amt)
         {
-            // Negative results clamp to 0 and set DEAD; exactly 0 does not, so only an overshoot
-            // kills here. Healing caps at mMaxHealth.
+            // Results at or below 0 clamp to 0 and set DEAD. Healing caps at mMaxHealth.
             mCurHealth += amt;
-            if (mCurHealth < 0)
+            if (mCurHealth <= 0)
             {
                 mCurHealth = 0;
-                mState.changeState((int)(UNIT_STATE.DEAD), 0);
+                mState.forceStateChange((int)(UNIT_STATE.DEAD));
             }
             if (mCurHealth > mMaxHealth)
             {
