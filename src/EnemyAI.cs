@@ -47,8 +47,7 @@ namespace Life_After_Death_Windows_Client
             get { return mReactionTime; }
             protected set
             {
-                // Clamped to the range 0 to 1. The constructor never assigns this, so it stays 0
-                // unless a subclass sets it.
+                // Clamped to the range 0 to 1.
                 mReactionTime = value;
                 if (mReactionTime < 0)
                 {
@@ -75,6 +74,7 @@ namespace Life_After_Death_Windows_Client
         public EnemyAI(String identifier, float reactionTime)
         {
             Name = identifier;
+            ReactionTime = reactionTime;
 
             // The shared schedules must exist before load so subclasses can attach them as
             // sub-schedules.
@@ -94,11 +94,13 @@ namespace Life_After_Death_Windows_Client
 
             Player player = ai.World.GetPlayer();
             Vector2 direction = player.Position - ai.Position;
-            // Normalizing a zero vector gives NaN components, which happens when the enemy sits
-            // exactly on the player's position.
-            direction.Normalize();
-
-            ai.Direction = direction;
+            // Normalizing a zero vector gives NaN components, so an enemy sitting exactly on the
+            // player's position keeps its previous direction.
+            if (direction != Vector2.Zero)
+            {
+                direction.Normalize();
+                ai.Direction = direction;
+            }
 
             ai.SetXVelocity(ai.Direction.X * ai.mChaseSpeed);
             ai.SetYVelocity(ai.Direction.Y * ai.mChaseSpeed);
@@ -213,10 +215,13 @@ namespace Life_After_Death_Windows_Client
 
             Player player = ai.World.GetPlayer();
             Vector2 direction = player.Position - ai.Position;
-            direction.Normalize();
+            if (direction != Vector2.Zero)
+            {
+                direction.Normalize();
 
-            // direction that is moving away from the player
-            ai.Direction = (-1 * direction);
+                // direction that is moving away from the player
+                ai.Direction = (-1 * direction);
+            }
 
             ai.SetXVelocity(ai.Direction.X * ai.mFleeSpeed);
             ai.SetYVelocity(ai.Direction.Y * ai.mFleeSpeed);
@@ -232,9 +237,11 @@ namespace Life_After_Death_Windows_Client
 
             Player player = ai.World.GetPlayer();
             Vector2 direction = player.Position - ai.Position;
-            direction.Normalize();
-
-            ai.Direction = direction;
+            if (direction != Vector2.Zero)
+            {
+                direction.Normalize();
+                ai.Direction = direction;
+            }
         });
         #endregion
 

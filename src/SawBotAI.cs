@@ -24,8 +24,11 @@ namespace Life_After_Death_Windows_Client
             //orient toward the player
             Player p = ai.World.GetPlayer();
             Vector2 dir = p.Position - ai.Position;
-            dir.Normalize();
-            ai.Direction = dir;
+            if (dir != Vector2.Zero)
+            {
+                dir.Normalize();
+                ai.Direction = dir;
+            }
 
             // The pose is set every tick while the action runs, so the attack animation keeps
             // playing until Cond_AnimationEnding ends the task.
