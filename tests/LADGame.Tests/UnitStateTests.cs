@@ -62,6 +62,34 @@ namespace Life_After_Death_Windows_Client.Tests
         }
 
         [Fact]
+        public void DieWinsOverATimedStateChangeStillPending()
+        {
+            mFixture.OnGame(() =>
+            {
+                Enemy enemy = NewMelee();
+                enemy.State.changeState((int)GameUnit.UNIT_STATE.STUNNED, 60000.0);
+                enemy.Die();
+                enemy.State.update();
+                Assert.True(enemy.IsDead);
+            });
+        }
+
+        [Fact]
+        public void ATicketStartedBeforeMidnightStillRunsItsTaskAfterIt()
+        {
+            mFixture.OnGame(() =>
+            {
+                int runs = 0;
+                var ticket = new AITicket(new AISchedule(new AITask((t, ai) => runs++, (g, ai) => false), TimeSpan.Zero));
+                Enemy enemy = NewMelee();
+                Assert.True(ticket.Use(mFixture.Game, enemy, Frame));
+                typeof(AITicket).GetProperty("Started").SetValue(ticket, DateTime.Today.AddSeconds(-1)); // 23:59:59 yesterday
+                Assert.True(ticket.Use(mFixture.Game, enemy, Frame));
+                Assert.Equal(2, runs);
+            });
+        }
+
+        [Fact]
         public void TicketsAreCountedByClassificationWhenIssuedAndReturned()
         {
             mFixture.OnGame(() =>

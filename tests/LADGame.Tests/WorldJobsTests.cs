@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Life_After_Death_Windows_Client.UI.Screens;
 using Microsoft.Xna.Framework;
 using Xunit;
@@ -107,6 +108,20 @@ namespace Life_After_Death_Windows_Client.Tests
                 F.WaitUntil(() => W.IsBoundingBoxInWorldBounds(ship.GetBoundingBox()), 10);
                 F.OnGame(() => ship.DoDamage(ship.MaxHealth));
                 F.WaitUntil(() => ship.IsDead, 3);
+            });
+        }
+
+        [Fact]
+        public void DropshipPatrollingLowInTheBoundsKeepsItsHeading()
+        {
+            F.StartRun();
+            F.OnGame(() =>
+            {
+                Enemy ship = Enemy.CreateEnemy(F.Game, W, new Vector2(W.Viewport.Center.X, W.Viewport.Bottom - 10), Enemy.EnemyConfigs["Dropship"], W.WaveController);
+                Assert.True(W.IsBoundingBoxInWorldBounds(ship.GetBoundingBox()));
+                var patrol = (AIAction)typeof(DropshipAI).GetField("Task_Patrol", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(new DropshipAI("Dropship", 0));
+                patrol(Now, ship);
+                Assert.Equal(new Vector2(-1, 0), ship.Direction);
             });
         }
 
