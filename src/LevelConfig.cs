@@ -114,7 +114,7 @@ namespace Life_After_Death_Windows_Client
             mCollisionMapSprite = GetNodeText(levelNode.Element("CollisionMapSprite"), "");
             // Int32.Parse uses the current culture and throws on empty or non-numeric text. A
             // missing element falls back to "0".
-            mWorldWidth = Int32.Parse(GetNodeText(levelNode.Element("Width"), "0"));
+            mWorldWidth = Int32.Parse(GetNodeText(levelNode.Element("WorldWidth"), "0"));
             mWorldHeight = Int32.Parse(GetNodeText(levelNode.Element("WorldHeight"), "0"));
             mMusic = GetNodeText(levelNode.Element("Music"), "");
 

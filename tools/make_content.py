@@ -527,7 +527,7 @@ def scan(sheets, texs, sounds, songs):
         if root.tag != 'Level':
             continue
         lid = root.findtext('Id', '').strip()
-        w, h = num(root.findtext('Width')) or 3840, num(root.findtext('WorldHeight')) or 720
+        w, h = num(root.findtext('WorldWidth')) or 3840, num(root.findtext('WorldHeight')) or 720
         if root.findtext('Music', '').strip():
             songs.add(root.findtext('Music').strip())
         rect = lambda e: tuple(num(e.get(k)) for k in ('x', 'y', 'width', 'height'))

@@ -58,11 +58,12 @@ namespace Life_After_Death_Windows_Client.Tests
         }
 
         [Fact]
-        public void LevelsAreReadInOrderWithTheirWaveRules()
+        public void LevelsAreReadInOrderWithTheirSizeAndWaveRules()
         {
             var levels = new XMLConfigFile(@"Content\Config\levels.xml").GetNode("Levels").Elements("Level")
                 .Select(l => new LevelConfig(@"Content\Config\Levels\" + l.Attribute("config").Value)).ToList();
             Assert.Equal(new[] { "sandfactory", "robotfactory", "finalboss" }, levels.Select(l => l.LevelId));
+            Assert.All(levels, l => Assert.Equal((3840, 720), (l.WorldWidth, l.WorldHeight)));
             WaveRule first = levels[0].WaveRules[0];
             Assert.Equal(WaveRule.WaveRuleType.SpecificWaveRule, first.RuleType);
             Assert.Equal(1, first.WaveNumber);
