@@ -474,7 +474,9 @@ namespace Life_After_Death_Windows_Client
 
         public void SelectMenuItem(GameTime gameTime)
         {
-            // This assumes the menu has at least one item; with an empty list the indexer throws.
+            // A menu whose items have all been learned and removed has nothing to choose.
+            if (mMenuItems.Count == 0)
+                return;
             SafePointMenuItem selectedMenuItem = mMenuItems[mSelectedItem];
             bool removeItem = selectedMenuItem.OnSelect(gameTime, mWorld.GetPlayer(), mWorld);
             if (removeItem)

@@ -213,6 +213,24 @@ namespace Life_After_Death_Windows_Client.Tests
         }
 
         [Fact]
+        public void ALearnedItemLeavesTheMenuAndAnEmptyMenuIgnoresTheChooseKey()
+        {
+            F.StartRun();
+            F.OnGame(() =>
+            {
+                var config = new MenuConfig(@"Content\Config\SafePointMenu_Offensive.xml");
+                config.MenuItems.RemoveAll(i => i.SelectActions[0].SelectAction != ItemAction.SafePointMenuItemActionType.LearnAbility);
+                var menu = new SafePointMenu(MenuType.Offensive, config, W);
+                menu.ShowMenu();
+                P.SetPowerLevel(GameUnit.GameUnitPower.DeathEnergy, 100);
+                menu.MenuChooseHandler(null, Pressed, Now); // the Sonic Blast shortcut, for 40
+                menu.MenuChooseHandler(null, Pressed, Now);
+                Assert.Equal(60, P.GetPowerLevel(GameUnit.GameUnitPower.DeathEnergy));
+                Assert.True(menu.IsVisible());
+            });
+        }
+
+        [Fact]
         public void TipShowsUntilDismissedAndHoldsOffPause()
         {
             F.StartRun();
