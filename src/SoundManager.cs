@@ -194,8 +194,8 @@ namespace Life_After_Death_Windows_Client
                 effectInstance.Pitch = pitch;
                 effectInstance.Volume = volume;
                 effectInstance.Pan = pan;
-                sound.Play();
-                sound.Play(volume, pitch, pan);
+                effectInstance.Play();
+                mPlayingSounds.Add(effectInstance);
                 return sound;
             }
 
@@ -233,9 +233,8 @@ namespace Life_After_Death_Windows_Client
 
             if (m_dicBGMusic.TryGetValue(name, out song) && mSoundEnabled == true)
             {
-                MediaPlayer.Play(song);
+                MediaPlayer.Play(song, playPosition);
                 MediaPlayer.IsRepeating = true;
-                MediaPlayer.PlayPosition.Add(playPosition);
             }
         }
 

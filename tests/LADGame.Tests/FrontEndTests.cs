@@ -131,6 +131,31 @@ namespace Life_After_Death_Windows_Client.Tests
         }
 
         [Fact]
+        public void AnEffectPlaysOnceWithTheGivenSettingsAndMusicStartsAtTheGivenPosition()
+        {
+            var sounds = (List<SoundEffectInstance>)Field(SoundManager.Controller, "mPlayingSounds");
+            var bank = (Dictionary<string, SoundEffect>)Field(SoundManager.Controller, "m_dicSoundEffects");
+            mFixture.OnGame(() =>
+            {
+                bank["Test tone"] = new SoundEffect(new byte[44100], 22050, AudioChannels.Mono);
+                try
+                {
+                    int playing = SoundsPlaying();
+                    SoundManager.Controller.PlaySound("Test tone", 0.5f, 0.25f, -0.5f);
+                    Assert.Equal(playing + 1, SoundsPlaying());
+                    SoundEffectInstance played = sounds.Last();
+                    Assert.Equal((0.5f, 0.25f, -0.5f), (played.Volume, played.Pitch, played.Pan));
+                }
+                finally
+                {
+                    bank.Remove("Test tone");
+                }
+                SoundManager.Controller.ChangeMusic("Level1Music", TimeSpan.FromSeconds(1));
+                Assert.True(MediaPlayer.PlayPosition >= TimeSpan.FromSeconds(1));
+            });
+        }
+
+        [Fact]
         public void ChangeStateSwitchesToTheIndexedStateWithItsMusic()
         {
             LADGame game = mFixture.Game;
