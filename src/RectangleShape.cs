@@ -49,18 +49,9 @@ namespace Life_After_Death_Windows_Client
         {
             if (mFillColor != Color.Transparent)
             {
-                // Each call builds a new texture and fills Width * Height pixels, for example 5000
-                // colours for a 100x50 rectangle.
-                Texture2D blank = new Texture2D(mGame.GraphicsDevice, mRectangle.Width, mRectangle.Height);
-                Color[] data = new Color[mRectangle.Width * mRectangle.Height];
-                for (int i = 0; i < data.Length; i++)
-                    data[i] = mFillColor;
-
-                blank.SetData(data);
-
-                Vector2 pos = new Vector2(mRectangle.X, mRectangle.Y);
-                // A white tint leaves the fill colour unchanged.
-                mGame.SpriteBatch.Draw(blank, pos, Color.White);
+                // The shared 1x1 texture is stretched over the rectangle and tinted with the fill
+                // colour, as the outline strips are, so no texture is made per draw.
+                mGame.SpriteBatch.Draw(mRectangleTexture, mRectangle, mFillColor);
             }
 
             // The fill-only constructor passes a line width of 0, so no outline is drawn for it.
@@ -68,12 +59,10 @@ namespace Life_After_Death_Windows_Client
             {
                 Rectangle top = new Rectangle(mRectangle.X, mRectangle.Y, mRectangle.Width, mLineWidth);
                 Rectangle left = new Rectangle(mRectangle.X, mRectangle.Y, mLineWidth, mRectangle.Height);
-                // The right and bottom strips start at Right and Bottom, just outside the
-                // rectangle. For X=10, Width=100 and lineWidth 2, the left strip covers x 10–11
-                // and the right strip covers 110–111. The lineWidth square at the bottom-right
-                // corner is left uncovered.
-                Rectangle right = new Rectangle(mRectangle.Right, mRectangle.Y, mLineWidth, mRectangle.Height);
-                Rectangle bot = new Rectangle(mRectangle.X, mRectangle.Bottom, mRectangle.Width, mLineWidth);
+                // All four strips lie inside the rectangle. For X=10, Width=100 and lineWidth 2,
+                // the left strip covers x 10–11 and the right strip covers 108–109.
+                Rectangle right = new Rectangle(mRectangle.Right - mLineWidth, mRectangle.Y, mLineWidth, mRectangle.Height);
+                Rectangle bot = new Rectangle(mRectangle.X, mRectangle.Bottom - mLineWidth, mRectangle.Width, mLineWidth);
 
                 // The caller must have called SpriteBatch.Begin already.
                 mGame.SpriteBatch.Draw(mRectangleTexture, top, mBorderColor);

@@ -126,7 +126,7 @@ namespace Life_After_Death_Windows_Client
         /// </summary>
         public void Draw(Rectangle destRect)
         {
-            mSpriteBatch.Draw(mTexture, destRect, Color.White);
+            mSpriteBatch.Draw(mTexture, destRect, mSourceRect, Color.White);
         }
 
         /// <summary>

@@ -185,9 +185,7 @@ namespace Life_After_Death_Windows_Client
                     // sprite text.
                     mSpriteFont.Draw(drawPosition, SpriteEffects.None, mTextScale, mAlpha);
 
-                    // The advance ignores mTextScale, so glyphs overlap at scales above 1 and
-                    // spread out below 1.
-                    drawPosition.X += charRect.Width;
+                    drawPosition.X += charRect.Width * mTextScale;
                     if (charRect.Height > maxHeight)
                     {
                         maxHeight = charRect.Height;

@@ -8,10 +8,11 @@ namespace Shaders
     {
         /// <summary>
         /// Static, so all instances share one batch and one target. LoadContent creates each only
-        /// once, however many components load.
+        /// once, however many components load, and the target lives until the last of them unloads.
         /// </summary>
         protected static SpriteBatch spriteBatch;
         protected static RenderTarget2D sceneRenderTarget;
+        static int loadedComponents;
 
         public PostProcessShader(Game game) : base(game)
         {
@@ -46,12 +47,17 @@ namespace Shaders
                     RenderTargetUsage.DiscardContents);
             }
 
+            loadedComponents++;
             base.LoadContent();
         }
 
         protected override void UnloadContent()
         {
-            sceneRenderTarget.Dispose();
+            if (--loadedComponents == 0)
+            {
+                sceneRenderTarget.Dispose();
+                sceneRenderTarget = null;
+            }
         }
 
         /// <summary>

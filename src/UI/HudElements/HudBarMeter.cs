@@ -18,9 +18,10 @@ namespace Life_After_Death_Windows_Client.UI.HudElements
 		#region Graphics
 
 		/// <summary>
-		/// Alpha value used when drawing the bar (used for the show and hide animation)
+		/// Alpha value used when drawing the bar (used for the show and hide animation); a bar
+		/// that starts visible is drawn opaque.
 		/// </summary>
-		short alpha;
+		short alpha = 255;
 
 		/// <summary>
 		/// A texture that will overlay the Bar Sprite. This texture is arbitrary.
