@@ -23,16 +23,14 @@ namespace Life_After_Death_Windows_Client
         /// </summary>
         public XMLConfigFile(String filename)
         {
-            // The stream and reader are never disposed here; the loaded XDocument keeps no link to
-            // them.
-            Stream stream;
-
-            // open the stream that backs the file
-            stream = TitleContainer.OpenStream(filename);
-            TextReader tr = new StreamReader(stream);
-
-            // load the XML DOM
-            mXMLDoc = XDocument.Load(tr);
+            // open the stream that backs the file; it and the reader are closed once the XML is
+            // read, or when the read throws
+            using (Stream stream = TitleContainer.OpenStream(filename))
+            using (TextReader tr = new StreamReader(stream))
+            {
+                // load the XML DOM
+                mXMLDoc = XDocument.Load(tr);
+            }
         }
 
         /// <summary>

@@ -348,8 +348,9 @@ namespace Life_After_Death_Windows_Client
             if (keybindingText.Equals("+") || keybindingText.Equals(",")) {
                 scale = 0.25f;
             }
-            // The origin is half the scaled size, which centres the glyph on the computed point.
-            Vector2 charSize = mGame.XBoxControllerFont.MeasureString(keybindingText) * scale;
+            // The origin is half the unscaled size, since SpriteBatch scales the origin with the
+            // glyph, which centres the glyph on the computed point.
+            Vector2 charSize = mGame.XBoxControllerFont.MeasureString(keybindingText);
             int xOffset = 7;
             int yOffset = 35;
             mGame.SpriteBatch.DrawString(mGame.XBoxControllerFont, keybindingText, new Vector2(

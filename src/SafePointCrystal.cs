@@ -22,7 +22,8 @@ namespace Life_After_Death_Windows_Client
         private bool mVisible = false;
         /// <summary>
         /// Making the crystal visible restarts its idle animation from the first frame, and hiding
-        /// it stops the animation.
+        /// it stops the animation and the hover sound, which Run plays again once the player is
+        /// near a visible crystal.
         /// </summary>
         public bool IsVisible
         {
@@ -38,6 +39,8 @@ namespace Life_After_Death_Windows_Client
                 else
                 {
                     mCurAnimation.Stop();
+                    if (mHoverSound != null)
+                        mHoverSound.Stop();
                 }
             }
         }

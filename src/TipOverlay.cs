@@ -85,7 +85,7 @@ namespace Life_After_Death_Windows_Client
             {
                 // Breaks are tested against the line so far plus the next word. When tempStr is
                 // empty the newline is still added, which gives an empty leading line.
-                if (textFont.MeasureString(tempStr + word).Length() > textRect.Width)
+                if (textFont.MeasureString(tempStr + word).X > textRect.Width)
                 {
                     returnString += tempStr + '\n';
                     tempStr = "";

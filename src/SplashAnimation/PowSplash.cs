@@ -230,10 +230,13 @@ namespace SplashAnimation
         /// </summary>
         public void exitSplash()
         {
-            // Removing the component stops further Update and Draw calls; isFinished is set last,
-            // for callers polling it.
+            // Removing the component stops further Update and Draw calls, so its own content,
+            // sound and batch are released; isFinished is set last, for callers polling it.
             audio.Stop();
             game.Components.Remove(this);
+            audio.Dispose();
+            content.Unload();
+            batch.Dispose();
             isFinished = true;
         }
 
@@ -328,9 +331,8 @@ namespace SplashAnimation
                     // changes.
                     fade.color = new Color(255, 255, 255, 0); 
 
-                    // The fade starts at 4750 ms, 95% of 5000. The exit at 5000 ms comes 250 ms
-                    // into this 500 ms fade.
-                    logoTween.setNextTweenTgt(fade, 500); //fade out
+                    // The fade starts at 4750 ms, 95% of 5000, and ends with the exit at 5000 ms.
+                    logoTween.setNextTweenTgt(fade, 250); //fade out
 
                     //show the phase to be fading
                     curPhase = Phase.fade;
