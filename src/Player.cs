@@ -1419,8 +1419,8 @@ namespace Life_After_Death_Windows_Client
                                 {
                                     int numAttacks = int.Parse(ability.Config.Properties["NumComboQuickAttacks"]);
                                     // Random.Next's upper bound is exclusive, so this picks from 1
-                                    // to NumComboQuickAttacks - 1.
-                                    string attackName = prefix + mGame.RandomNumber.Next(1, numAttacks);
+                                    // to NumComboQuickAttacks.
+                                    string attackName = prefix + mGame.RandomNumber.Next(1, numAttacks + 1);
 
                                     // Both GameObject and Player have changeAnimationSequence methods...
                                     this.changeAnimationSequence(ability.GetAnimation(attackName));
