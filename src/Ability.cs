@@ -618,10 +618,10 @@ namespace Life_After_Death_Windows_Client
             // now filter out all targets not in range (IF we're not using a range bound box)
             if (!mRequirements.UseRangeBoundingBox)
             {
-                // Replaced by a new list, so the removal below never touches the caller's list.
-                // With a range bounding box, though, the removals act on the list that was passed
-                // in.
-                targets = filterTargetsInRange(targets, source.Position);
+                // The list that was passed in keeps only the targets in range, as it loses the
+                // immune ones below, so Use applies its effects to the remaining targets alone.
+                List<GameObject> inRangeTargets = filterTargetsInRange(targets, source.Position);
+                targets.RemoveAll(target => !inRangeTargets.Contains(target));
             }
 
             // remove any targets that can't be attack by it (immunity)

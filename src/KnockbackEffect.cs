@@ -79,12 +79,12 @@ namespace Life_After_Death_Windows_Client
                 Vector2 curPos = gameObject.Position;
                 Vector2 curDir = gameObject.Direction;
 
-                // With no projectile direction, targets are pushed opposite to the way they face.
-                // Once set from the first target, the direction is kept for later targets.
+                // With no projectile direction, each target is pushed opposite to the way it faces.
+                Vector2 pushDir = projDir;
                 if (projDir.X == 0f && projDir.Y == 0f)
-                    projDir = -1f * curDir;
-                curPos.X = curPos.X + KnockAmount.X * projDir.X;
-                curPos.Y = curPos.Y + KnockAmount.Y * projDir.Y;
+                    pushDir = -1f * curDir;
+                curPos.X = curPos.X + KnockAmount.X * pushDir.X;
+                curPos.Y = curPos.Y + KnockAmount.Y * pushDir.Y;
                 // The position is clamped first, then the bounding box, because a centre inside
                 // the world can still leave the box partly outside.
                 curPos = mWorld.ClampToWorld(curPos);
@@ -127,21 +127,22 @@ namespace Life_After_Death_Windows_Client
                     Vector2 curDir = gameObject.Direction;
                     Vector2 sourceDir = mSource.Direction;
                     // The final boss pushes the player along the boss's own facing rather than
-                    // opposite the player's facing.
+                    // opposite the player's facing. Each target gets its own direction.
+                    Vector2 pushDir = projDir;
                     if (mSource is FinalBossEnemy && gameObject is Player)
                     {
                         if (projDir.X == 0 && projDir.Y == 0)
                         {
-                            projDir = sourceDir;
+                            pushDir = sourceDir;
                         }
                     }
                     else
                     {
                         if (projDir.X == 0f && projDir.Y == 0f)
-                            projDir = -1f * curDir;
+                            pushDir = -1f * curDir;
                     }
-                    curPos.X = curPos.X + mKnockbackAmount.X * projDir.X;
-                    curPos.Y = curPos.Y + mKnockbackAmount.Y * projDir.Y;
+                    curPos.X = curPos.X + mKnockbackAmount.X * pushDir.X;
+                    curPos.Y = curPos.Y + mKnockbackAmount.Y * pushDir.Y;
                     gameObject.Position = curPos;
                     gameObject.SetBoundingBoxFromPosition();
                     Rectangle world_bound = mWorld.ClampBoundingBoxToWorld(gameObject.GetBoundingBox());

@@ -305,6 +305,36 @@ namespace Life_After_Death_Windows_Client.Tests
         }
 
         [Fact]
+        public void ShockwaveHitsOnlyTheTargetsInRangeThatCanBeHitAndPushesEachAwayFromItsOwnFacing()
+        {
+            Fresh();
+            Enemy left = Spawn("Melee", -150), right = Spawn("Melee", 150), far = Spawn("Melee", 450), shield = Spawn("ShieldDude", 200);
+            F.OnGame(() =>
+            {
+                World world = F.Running.GetWorld();
+                P.Position = new Vector2(800, 500);
+                foreach (var (enemy, x, facing) in new[] { (left, 650, 1), (right, 950, -1), (far, 1250, -1), (shield, 1000, -1) })
+                {
+                    enemy.Position = new Vector2(x, 500);
+                    enemy.Direction = new Vector2(facing, 0);
+                }
+                P.LearnAbility("Shockwave");
+                P.SetPowerLevel(GameUnit.GameUnitPower.SpecialEnergy, 100);
+                // The shield dude faces the player, so it is immune; the far one is out of range.
+                Assert.True(P.Abilities["Shockwave"].Use(At(0), P, new List<GameObject> { left, right, far, shield }, world));
+                Assert.Equal((10, 10, 30), (left.Health, right.Health, far.Health));
+                Assert.Equal(shield.MaxHealth, shield.Health);
+                Assert.Equal((550f, 1050f, 1000f), (left.Position.X, right.Position.X, shield.Position.X));
+
+                // A knockback spread over time does the same, a share each frame.
+                Effect push = Effect.CreateEffect(new Effect.EffectConfig("KnockbackEffect"), world);
+                push.SetTargets(new List<GameObject> { left, right });
+                push.Update(new GameTime(At(1).TotalGameTime, TimeSpan.FromSeconds(0.5)));
+                Assert.Equal((500f, 1100f), (left.Position.X, right.Position.X));
+            });
+        }
+
+        [Fact]
         public void WalkingOverADeathEnergyOrbOrAPowerupPicksItUpUpToNineOfAKind()
         {
             Fresh();
