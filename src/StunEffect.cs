@@ -102,7 +102,10 @@ namespace Life_After_Death_Windows_Client
             GameUnit gameUnit;
             foreach (GameObject target in mTargets)
             {
-                if (target.State.State == (int)GameUnit.UNIT_STATE.DEAD)
+                // Only units still held in the stun are released: one skipped above (the source,
+                // an invulnerable or crystal target), dead or dying, or already out of the stun
+                // keeps its state.
+                if (target.State.State != (int)GameUnit.UNIT_STATE.STUNNED)
                 {
                     continue;
                 }
@@ -118,7 +121,7 @@ namespace Life_After_Death_Windows_Client
                     continue;
                 }
                 target.CurAnimation.HoldLastFrame = false;
-                // Stunned units always come back in IDLE, whatever state they had before the stun.
+                // Stunned units come back in IDLE, whatever state they had before the stun.
                 target.State.changeState((int)GameUnit.UNIT_STATE.IDLE, 0);
             }
         }

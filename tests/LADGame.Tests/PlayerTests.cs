@@ -335,6 +335,29 @@ namespace Life_After_Death_Windows_Client.Tests
         }
 
         [Fact]
+        public void AStunReleasesOnlyTheUnitsItStunned()
+        {
+            Fresh();
+            Enemy source = Spawn("Melee", 150), target = Spawn("Melee", 250);
+            F.OnGame(() =>
+            {
+                // An area stun takes in its own source, which it never stuns.
+                var config = new Effect.EffectConfig("StunEffect");
+                config.Properties["StunDuration"] = "1.5";
+                Effect stun = Effect.CreateEffect(config, F.Running.GetWorld());
+                stun.SetSource(source);
+                stun.SetTargets(new List<GameObject> { source, target });
+                int moving = (int)GameObject.GameObjectState.STATE_RUN;
+                source.State.forceStateChange(moving);
+                stun.ApplyEffect();
+                Assert.Equal((moving, (int)GameUnit.UNIT_STATE.STUNNED), (source.State.State, target.State.State));
+                stun.Update(At(0));
+                stun.Update(At(2));
+                Assert.Equal((moving, IDLE), (source.State.NextState, target.State.NextState));
+            });
+        }
+
+        [Fact]
         public void WalkingOverADeathEnergyOrbOrAPowerupPicksItUpUpToNineOfAKind()
         {
             Fresh();
