@@ -1047,9 +1047,10 @@ namespace Life_After_Death_Windows_Client
                         
                         if ((source is Player) && (mCharge > 0f))
                         {
-                            // Only a player with a charge above 0 passes the real charge. Every
-                            // other use gets a random value from 0 to 99.
-                            effect.SetProperty("AbilityCharge", "" + mCharge);
+                            // Only a player with a charge above 0 passes the real charge, written
+                            // as the effects parse it whatever the locale. Every other use gets a
+                            // random value from 0 to 99.
+                            effect.SetProperty("AbilityCharge", mCharge.ToString(System.Globalization.CultureInfo.InvariantCulture));
                         }
                         else
                         {

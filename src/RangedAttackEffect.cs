@@ -172,9 +172,9 @@ namespace Life_After_Death_Windows_Client
                     float maxProjVelX = mMaxProjectileVelocityX - mMinProjectileVelocityX;
                     float velX = mMinProjectileVelocityX + powerPct * maxProjVelX;
                     // The velocity is written into this effect's own copy of the projectile config
-                    // with the current culture, so both min and max give one fixed speed.
-                    pConfig.Properties["MinVelocityX"] = "" + velX;
-                    pConfig.Properties["MaxVelocityX"] = "" + velX;
+                    // as the projectile parses it, so both min and max give one fixed speed.
+                    pConfig.Properties["MinVelocityX"] = velX.ToString(System.Globalization.CultureInfo.InvariantCulture);
+                    pConfig.Properties["MaxVelocityX"] = velX.ToString(System.Globalization.CultureInfo.InvariantCulture);
                 }
             }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
@@ -354,6 +355,29 @@ namespace Life_After_Death_Windows_Client.Tests
                 stun.Update(At(0));
                 stun.Update(At(2));
                 Assert.Equal((moving, IDLE), (source.State.NextState, target.State.NextState));
+            });
+        }
+
+        [Fact]
+        public void AChargedAbilityGetsItsChargeWhateverTheLocale()
+        {
+            Fresh();
+            F.OnGame(() =>
+            {
+                CultureInfo culture = CultureInfo.CurrentCulture;
+                CultureInfo.CurrentCulture = new CultureInfo("de-DE"); // a decimal comma
+                try
+                {
+                    P.LearnAbility("GlancingArmor");
+                    P.Abilities["GlancingArmor"].SetChargeAmount(50.5f);
+                    Assert.True(P.Abilities["GlancingArmor"].Use(At(0), P, P, F.Running.GetWorld(), false));
+                    Effect armor = ((List<Effect>)typeof(GameObject).GetField("mCurEffects", Hidden).GetValue(P)).Single(e => e is GlancingArmorEffect);
+                    Assert.Equal(10 + 45, typeof(GlancingArmorEffect).GetField("mDamageAbsorbAmount", Hidden).GetValue(armor)); // 10 to 100 by charge
+                }
+                finally
+                {
+                    CultureInfo.CurrentCulture = culture;
+                }
             });
         }
 
