@@ -124,11 +124,11 @@ namespace Life_After_Death_Windows_Client
             }
 
             mGravity = configXML.Properties.ContainsKey("Gravity") ? float.Parse(configXML.Properties["Gravity"], CultureInfo.InvariantCulture) : 0.0F;
-            // Only non-arcing projectiles are flattened. Here the owner is cast to GameUnit, so a
-            // null or non-unit owner throws.
+            // Only non-arcing projectiles are flattened. A null or non-unit owner counts as not
+            // moving.
             if (mGravity == 0.0F) {
                 // if the owner isn't moving, and isn't an enemy, projectile should remain horizontal
-                if ((!((GameUnit)mOwner).IsMoving()) && !(mOwner is FinalBossEnemy)) {
+                if (!(mOwner is GameUnit && ((GameUnit)mOwner).IsMoving()) && !(mOwner is FinalBossEnemy)) {
                     direction.Y = 0;
 
                     // in case the projectile is originating at the center (0,0) position of the player/gameunit,
@@ -574,10 +574,10 @@ namespace Life_After_Death_Windows_Client
             mPosition.Y = mBoundingBox.Y + mBoundingBox.Height;
 
             if (mConfig.Properties.ContainsKey("BoundingBoxVerticalAlign") && mConfig.Properties["BoundingBoxVerticalAlign"].Equals("top")) {
-                mPosition.Y = mBoundingBox.Bottom;
+                mPosition.Y = mBoundingBox.Y;
             }
             else if (mConfig.Properties.ContainsKey("BoundingBoxVerticalAlign") && mConfig.Properties["BoundingBoxVerticalAlign"].Equals("bottom")) {
-                mPosition.Y = mBoundingBox.Y;
+                mPosition.Y = mBoundingBox.Bottom;
             }
             else {
                 mPosition.Y =  mBoundingBox.Y + mBoundingBox.Height/2;
@@ -601,10 +601,12 @@ namespace Life_After_Death_Windows_Client
                 mStartTime = curTime.TotalGameTime.TotalSeconds;
             }
 
-            // first check if the projectile is out of range or has moved out of the world bounds
+            // first check if the projectile is out of range or has moved out of the world bounds;
+            // at its maximum distance it hits what is there and dies, even if hits do not destroy it
             if (mMaxDistance > 0.0F && Vector2.Distance(mStartPosition, mPosition) >= mMaxDistance)
             {
                 Hit(new List<GameObject>());
+                Die();
                 return;
             }
 

@@ -130,7 +130,7 @@ namespace Life_After_Death_Windows_Client
                 dir.X = -1;
             else if (dir.X > 0)
                 dir.X = 1;
-            if (dir.X == 0 && dir.Y != 0)
+            if (dir.X == 0 && mSource.Direction.Y != 0)
             {
                 dir.X = 1;
                 dir.Y = 0;
@@ -219,13 +219,12 @@ namespace Life_After_Death_Windows_Client
                 // if mirroring, spawn in the other direction too
                 if (mMirrorProjectile)
                 {
-                    // This flips dir in place, so with mirroring on each later loop iteration
-                    // fires its first shot in the opposite direction to the one before.
-                    dir.X *= -1;
-                    // spawnPos is replaced by the mirrored spawn point, so the vertical spread
-                    // continues from there instead of from the original column.
-                    spawnPos = ((GameUnit)mSource).GetProjectileSpawnPos(dir, pConfig);
-                    rArrow = new Projectile(LADGame.Game, mWorld, spawnPos, dir, mSource,
+                    // The mirrored shot flies the other way from the mirrored spawn point, at the
+                    // height of its main shot; dir and spawnPos stay as they are for the next one.
+                    Vector2 mirrorDir = new Vector2(-dir.X, dir.Y);
+                    Vector2 mirrorPos = ((GameUnit)mSource).GetProjectileSpawnPos(mirrorDir, pConfig);
+                    mirrorPos.Y = spawnPos.Y;
+                    rArrow = new Projectile(LADGame.Game, mWorld, mirrorPos, mirrorDir, mSource,
                         pConfig, i == 0);
                     if (numDamage > 0)
                     {

@@ -382,6 +382,46 @@ namespace Life_After_Death_Windows_Client.Tests
         }
 
         [Fact]
+        public void ProjectilesKeepTheirPlaceFlyWithoutAnOwnerMirrorInColumnsAndEndAtTheirMaxDistance()
+        {
+            Fresh();
+            Projectile blast = F.OnGame(() =>
+            {
+                World world = F.Running.GetWorld();
+                // A drill's box hangs above its position, and the position comes back from the box.
+                var drill = new Projectile(F.Game, world, new Vector2(600, 500), new Vector2(1, 0), P, Projectile.ProjectileConfigs["MusicManGroundDrill"]);
+                drill.SetPositionFromBoundingBox();
+                Assert.Equal(new Vector2(600, 500), drill.Position);
+                // A shot with no owner flies level, to the right by default.
+                var loose = new Projectile(F.Game, world, new Vector2(600, 500), new Vector2(0, 1), null, Projectile.ProjectileConfigs["MusicManRanged"]);
+                Assert.Equal(new Vector2(1, 0), loose.Direction);
+
+                // Two mirrored shots: a column of two to the front and the same column to the back.
+                var config = new Effect.EffectConfig("RangedAttackEffect");
+                config.Properties["Projectile"] = "MusicManRanged";
+                config.Properties["ProjectileCount"] = "2";
+                config.Properties["MirrorProjectile"] = "true";
+                Effect shots = Effect.CreateEffect(config, world);
+                shots.SetSource(P);
+                shots.ApplyEffect();
+                List<Projectile> fired = Objects.OfType<Projectile>().ToList();
+                Assert.Equal(new[] { 1f, -1f, 1f, -1f }, fired.Select(p => p.Direction.X));
+                float top = P.Position.Y - 90 - 20;
+                Assert.Equal(new[] { top, top, top + 20, top + 20 }, fired.Select(p => p.Position.Y));
+                Objects.RemoveAll(o => o is Projectile);
+
+                // A blast that hits without dying still ends at its maximum distance.
+                var far = new ProjectileConfig(Projectile.ProjectileConfigs["MusicManSonicBlast"]);
+                far.Properties.Remove("Duration");
+                far.Properties["MaxDistance"] = "100";
+                var b = new Projectile(F.Game, world, P.Position + new Vector2(100, -90), new Vector2(1, 0), P, far);
+                world.AddGameObject(b);
+                return b;
+            });
+            Play(() => blast.IsDead());
+        }
+
+        [Fact]
         public void WalkingOverADeathEnergyOrbOrAPowerupPicksItUpUpToNineOfAKind()
         {
             Fresh();
