@@ -113,13 +113,14 @@ namespace Life_After_Death_Windows_Client {
                     Die();
                 }
             }
-            if (mEffectType == AnimatedEffectType.AnimatedSprite || mEffectType == AnimatedEffectType.AnimatedSpriteFadeOut || mEffectType == AnimatedEffectType.AnimatedSpriteFadeIn) {
+            if (mEffectType == AnimatedEffectType.AnimatedSprite || mEffectType == AnimatedEffectType.AnimatedSpriteFadeOut || mEffectType == AnimatedEffectType.AnimatedSpriteFadeIn || mEffectType == AnimatedEffectType.FadeOut) {
                 mAnimation.Update(curTime);
                 if (!mAnimation.IsRunning()) {
-                    // Once the animation stops, the fading types hold until the delay has passed,
-                    // then move alpha linearly over mEffectDuration. Alpha is clamped at 0 for
-                    // fade-out and 1 for fade-in.
-                    if (mEffectType == AnimatedEffectType.AnimatedSpriteFadeOut || mEffectType == AnimatedEffectType.AnimatedSpriteFadeIn) {
+                    // Once the animation stops (the plain fade-out type does not start it), the
+                    // fading types hold until the delay has passed, then move alpha linearly over
+                    // mEffectDuration. Alpha is clamped at 0 for fade-out, which then ends the
+                    // effect, and 1 for fade-in.
+                    if (mEffectType == AnimatedEffectType.AnimatedSpriteFadeOut || mEffectType == AnimatedEffectType.AnimatedSpriteFadeIn || mEffectType == AnimatedEffectType.FadeOut) {
                         if ((mFadeOutDelay == 0f) || (curTime.TotalGameTime.TotalSeconds - mStartTime >= mFadeOutDelay)) {
                             if (mEffectType == AnimatedEffectType.AnimatedSpriteFadeIn) {
                                 mAlpha = (float)((curTime.TotalGameTime.TotalSeconds - (mStartTime + mFadeOutDelay)) / mEffectDuration);
@@ -131,12 +132,13 @@ namespace Life_After_Death_Windows_Client {
                                 mAlpha = 1f - (float)((curTime.TotalGameTime.TotalSeconds - (mStartTime + mFadeOutDelay)) / mEffectDuration);
                                 if (mAlpha < 0f) {
                                     mAlpha = 0f;
+                                    Die();
                                     return;
                                 }
                             }
                         }
                         // Fading types return here every frame after their animation stops, so
-                        // only the duration check above ends them.
+                        // only the duration check above or a finished fade-out ends them.
                         return;
                     }
                 }

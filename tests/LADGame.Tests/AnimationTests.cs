@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using Microsoft.Xna.Framework;
 using SpriteSheetRuntime;
 using Xunit;
@@ -71,6 +72,19 @@ namespace Life_After_Death_Windows_Client.Tests
             Assert.True(anim.IsRunning());
             Assert.Equal(0, anim.CurFrame);
             Assert.True(anim.ChangedFrame);
+        }
+
+        [Fact]
+        public void APlainFadeOutEffectFadesOverItsDurationAndThenEnds()
+        {
+            var fade = new AnimatedEffect(null, null, new Animation("Test", Sheet(8), null, 2, 4, 10f, 1f, false),
+                Vector2.Zero, new Vector2(1, 0), AnimatedEffect.AnimatedEffectType.FadeOut, 4f);
+            fade.Run(Tick());
+            fade.Run(Tick(2));
+            Assert.Equal(0.5f, (float)typeof(AnimatedEffect).GetField("mAlpha", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(fade), 3);
+            Assert.True(fade.IsAlive());
+            fade.Run(Tick(2.5));
+            Assert.False(fade.IsAlive());
         }
 
         [Fact]
