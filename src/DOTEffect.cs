@@ -79,10 +79,10 @@ namespace Life_After_Death_Windows_Client
 				{
 					EffectConfig config = new EffectConfig();
 					config.Id = "MeleeAttackEffect";
-					// Each tick deals Damage divided by the tick count; for example Damage 30,
-					// Duration 3 and Interval 0.5 give 6 ticks of 5. With a Duration of 0 the
-					// divisor is 0, so the float division yields 0 rather than throwing.
-					config.Properties["Damage"] = "" + (mDamage / (mDuration / mDOTInterval));
+					// Each tick deals Damage divided by the tick count, in whole points; for example
+					// Damage 30, Duration 3 and Interval 0.5 give 6 ticks of 5. The count is at least
+					// one, so with no Duration each tick deals the whole Damage.
+					config.Properties["Damage"] = "" + (int)(mDamage / (mDuration > mDOTInterval ? mDuration / mDOTInterval : 1f));
 					Effect damageEffect = CreateEffect(config, mWorld);
 					damageEffect.SetSource(mSource);
 					damageEffect.SetTargets(mTargets);

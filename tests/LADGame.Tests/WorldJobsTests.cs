@@ -244,6 +244,35 @@ namespace Life_After_Death_Windows_Client.Tests
             }
         }
 
+        [Fact]
+        public void DamageOverTimeSplitsItsDamageOverItsDurationOrDealsItEachIntervalWithoutOne()
+        {
+            Quiet("sandfactory", () => F.OnGame(() =>
+            {
+                Func<string, string, Enemy, Effect> dot = (damage, duration, target) =>
+                {
+                    var config = new Effect.EffectConfig("DOTEffect");
+                    config.Properties["Damage"] = damage;
+                    config.Properties["Interval"] = "1";
+                    if (duration != null)
+                        config.Properties["Duration"] = duration;
+                    Effect effect = Effect.CreateEffect(config, W);
+                    effect.SetTargets(new List<GameObject> { target });
+                    effect.ApplyEffect();
+                    return effect;
+                };
+                Enemy a = W.WaveController.spawnEnemy("Melee", new Vector2(600, 560)), b = W.WaveController.spawnEnemy("Melee", new Vector2(900, 560));
+                Effect split = dot("10", "3", a), endless = dot("7", null, b);
+                foreach (double t in new[] { 100, 101, 102, 103 })
+                {
+                    split.Update(At(t));
+                    endless.Update(At(t));
+                }
+                Assert.Equal((30 - 3 * 3, 30 - 3 * 7), (a.Health, b.Health)); // 10 over 3 ticks is 3 a tick
+                Assert.Equal((false, true), (split.IsAlive(), endless.IsAlive()));
+            }));
+        }
+
         /// <summary>Game times at which the player took damage over the next seconds of game time.</summary>
         List<double> Hits(double seconds)
         {
