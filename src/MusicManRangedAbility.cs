@@ -5,7 +5,7 @@ namespace Life_After_Death_Windows_Client
     class MusicManRangedAbility : Ability
     {
         public MusicManRangedAbility()
-            : base("MusicManRanged", AbilityConfigs["MusicManMelee"], null)
+            : base("MusicManRanged", AbilityConfigs["MusicManRanged"], null)
         {
         }
     }

@@ -36,6 +36,7 @@ namespace Life_After_Death_Windows_Client.Tests
                     Ability ability = Ability.CreateAbility(id, world);
                     Assert.All(ability.Effects, e => Assert.NotNull(Effect.CreateEffect(e, world)));
                 }
+                Assert.Same(Ability.AbilityConfigs["MusicManRanged"], new MusicManRangedAbility().Config);
                 foreach (string name in Names("enemies.xml", "Enemies", "Enemy"))
                     Assert.NotNull(Enemy.CreateEnemy(mFixture.Game, world, new Vector2(600, 500), Enemy.EnemyConfigs[name], world.WaveController));
                 foreach (string name in Names("projectiles.xml", "Projectiles", "Projectile"))
