@@ -79,11 +79,11 @@ namespace Life_After_Death_Windows_Client
         {
             GameUnit player = (GameUnit)mTargets[0];
             // mArmorAuraEffect is only set in ApplyEffect when the target was alive, so this path
-            // relies on ApplyEffect having run on a live target.
+            // relies on ApplyEffect having run on a live target. The aura goes even when the
+            // target has died since; only the break visuals need a live target.
+            mArmorAuraEffect.Die();
             if (!player.IsDead)
             {
-                mArmorAuraEffect.Die();
-
                 // play breaking animation
                 SpriteSheet heSheet = LADGame.Game.Content.Load<SpriteSheet>("Sprites\\Player\\Music Man\\Abilities\\Glancing Armor\\MM_glancing_armor_break");
                 Animation heAnim = new Animation("GlancingArmorBreak", heSheet, LADGame.Game.SpriteBatch, 0, 24, 32.0f, 1.0f, false);
@@ -126,9 +126,9 @@ namespace Life_After_Death_Windows_Client
                 RemoveEffect();
             }
 
-            // A fully drained pool removes the shield before the duration is up; RemoveEffect may
-            // already have run above, and running again just replays the break visuals.
-            if (mDamageAbsorbAmount == 0) { RemoveEffect(); }
+            // A fully drained pool removes the shield before the duration is up, unless the
+            // duration check above has already removed it.
+            if (mDamageAbsorbAmount == 0 && IsAlive()) { RemoveEffect(); }
         }
 
         // returns the number between 1 - 3 representing the amount of rings based off the damage absorb amount
