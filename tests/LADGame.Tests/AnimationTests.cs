@@ -88,6 +88,19 @@ namespace Life_After_Death_Windows_Client.Tests
         }
 
         [Fact]
+        public void APlainFadeOutEffectFadesOverItsDurationAndThenEnds()
+        {
+            var fade = new AnimatedEffect(null, null, new Animation("Test", Sheet(8), null, 2, 4, 10f, 1f, false),
+                Vector2.Zero, new Vector2(1, 0), AnimatedEffect.AnimatedEffectType.FadeOut, 4f);
+            fade.Run(Tick());
+            fade.Run(Tick(2));
+            Assert.Equal(0.5f, (float)typeof(AnimatedEffect).GetField("mAlpha", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(fade), 3);
+            Assert.True(fade.IsAlive());
+            fade.Run(Tick(2.5));
+            Assert.False(fade.IsAlive());
+        }
+
+        [Fact]
         public void ReversePlaysFromTheEndFrameAndResetRewinds()
         {
             var anim = Play(false, false, true);

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
@@ -302,6 +303,122 @@ namespace Life_After_Death_Windows_Client.Tests
             int cost = F.OnGame(() => P.Abilities[ability].Cost.SpecialEnergy);
             // Charged abilities pay once, not again for every frame held at full charge.
             Assert.InRange(Power(GameUnit.GameUnitPower.SpecialEnergy), 100 - cost, 100 - cost + 8);
+        }
+
+        [Fact]
+        public void ShockwaveHitsOnlyTheTargetsInRangeThatCanBeHitAndPushesEachAwayFromItsOwnFacing()
+        {
+            Fresh();
+            Enemy left = Spawn("Melee", -150), right = Spawn("Melee", 150), far = Spawn("Melee", 450), shield = Spawn("ShieldDude", 200);
+            F.OnGame(() =>
+            {
+                World world = F.Running.GetWorld();
+                P.Position = new Vector2(800, 500);
+                foreach (var (enemy, x, facing) in new[] { (left, 650, 1), (right, 950, -1), (far, 1250, -1), (shield, 1000, -1) })
+                {
+                    enemy.Position = new Vector2(x, 500);
+                    enemy.Direction = new Vector2(facing, 0);
+                }
+                P.LearnAbility("Shockwave");
+                P.SetPowerLevel(GameUnit.GameUnitPower.SpecialEnergy, 100);
+                // The shield dude faces the player, so it is immune; the far one is out of range.
+                Assert.True(P.Abilities["Shockwave"].Use(At(0), P, new List<GameObject> { left, right, far, shield }, world));
+                Assert.Equal((10, 10, 30), (left.Health, right.Health, far.Health));
+                Assert.Equal(shield.MaxHealth, shield.Health);
+                Assert.Equal((550f, 1050f, 1000f), (left.Position.X, right.Position.X, shield.Position.X));
+
+                // A knockback spread over time does the same, a share each frame.
+                Effect push = Effect.CreateEffect(new Effect.EffectConfig("KnockbackEffect"), world);
+                push.SetTargets(new List<GameObject> { left, right });
+                push.Update(new GameTime(At(1).TotalGameTime, TimeSpan.FromSeconds(0.5)));
+                Assert.Equal((500f, 1100f), (left.Position.X, right.Position.X));
+            });
+        }
+
+        [Fact]
+        public void AStunReleasesOnlyTheUnitsItStunned()
+        {
+            Fresh();
+            Enemy source = Spawn("Melee", 150), target = Spawn("Melee", 250);
+            F.OnGame(() =>
+            {
+                // An area stun takes in its own source, which it never stuns.
+                var config = new Effect.EffectConfig("StunEffect");
+                config.Properties["StunDuration"] = "1.5";
+                Effect stun = Effect.CreateEffect(config, F.Running.GetWorld());
+                stun.SetSource(source);
+                stun.SetTargets(new List<GameObject> { source, target });
+                int moving = (int)GameObject.GameObjectState.STATE_RUN;
+                source.State.forceStateChange(moving);
+                stun.ApplyEffect();
+                Assert.Equal((moving, (int)GameUnit.UNIT_STATE.STUNNED), (source.State.State, target.State.State));
+                stun.Update(At(0));
+                stun.Update(At(2));
+                Assert.Equal((moving, IDLE), (source.State.NextState, target.State.NextState));
+            });
+        }
+
+        [Fact]
+        public void AChargedAbilityGetsItsChargeWhateverTheLocale()
+        {
+            Fresh();
+            F.OnGame(() =>
+            {
+                CultureInfo culture = CultureInfo.CurrentCulture;
+                CultureInfo.CurrentCulture = new CultureInfo("de-DE"); // a decimal comma
+                try
+                {
+                    P.LearnAbility("GlancingArmor");
+                    P.Abilities["GlancingArmor"].SetChargeAmount(50.5f);
+                    Assert.True(P.Abilities["GlancingArmor"].Use(At(0), P, P, F.Running.GetWorld(), false));
+                    Effect armor = ((List<Effect>)typeof(GameObject).GetField("mCurEffects", Hidden).GetValue(P)).Single(e => e is GlancingArmorEffect);
+                    Assert.Equal(10 + 45, typeof(GlancingArmorEffect).GetField("mDamageAbsorbAmount", Hidden).GetValue(armor)); // 10 to 100 by charge
+                }
+                finally
+                {
+                    CultureInfo.CurrentCulture = culture;
+                }
+            });
+        }
+
+        [Fact]
+        public void ProjectilesKeepTheirPlaceFlyWithoutAnOwnerMirrorInColumnsAndEndAtTheirMaxDistance()
+        {
+            Fresh();
+            Projectile blast = F.OnGame(() =>
+            {
+                World world = F.Running.GetWorld();
+                // A drill's box hangs above its position, and the position comes back from the box.
+                var drill = new Projectile(F.Game, world, new Vector2(600, 500), new Vector2(1, 0), P, Projectile.ProjectileConfigs["MusicManGroundDrill"]);
+                drill.SetPositionFromBoundingBox();
+                Assert.Equal(new Vector2(600, 500), drill.Position);
+                // A shot with no owner flies level, to the right by default.
+                var loose = new Projectile(F.Game, world, new Vector2(600, 500), new Vector2(0, 1), null, Projectile.ProjectileConfigs["MusicManRanged"]);
+                Assert.Equal(new Vector2(1, 0), loose.Direction);
+
+                // Two mirrored shots: a column of two to the front and the same column to the back.
+                var config = new Effect.EffectConfig("RangedAttackEffect");
+                config.Properties["Projectile"] = "MusicManRanged";
+                config.Properties["ProjectileCount"] = "2";
+                config.Properties["MirrorProjectile"] = "true";
+                Effect shots = Effect.CreateEffect(config, world);
+                shots.SetSource(P);
+                shots.ApplyEffect();
+                List<Projectile> fired = Objects.OfType<Projectile>().ToList();
+                Assert.Equal(new[] { 1f, -1f, 1f, -1f }, fired.Select(p => p.Direction.X));
+                float top = P.Position.Y - 90 - 20;
+                Assert.Equal(new[] { top, top, top + 20, top + 20 }, fired.Select(p => p.Position.Y));
+                Objects.RemoveAll(o => o is Projectile);
+
+                // A blast that hits without dying still ends at its maximum distance.
+                var far = new ProjectileConfig(Projectile.ProjectileConfigs["MusicManSonicBlast"]);
+                far.Properties.Remove("Duration");
+                far.Properties["MaxDistance"] = "100";
+                var b = new Projectile(F.Game, world, P.Position + new Vector2(100, -90), new Vector2(1, 0), P, far);
+                world.AddGameObject(b);
+                return b;
+            });
+            Play(() => blast.IsDead());
         }
 
         [Fact]
