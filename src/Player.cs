@@ -1626,7 +1626,7 @@ namespace Life_After_Death_Windows_Client
                             float muggingCharge = mAbilities["Mugging"].GetChargeAmount();
                             if (muggingCharge > 0)
                             {
-                                ea.SetProperty("AbilityCharge", "" + (muggingCharge / 100f));
+                                ea.SetProperty("AbilityCharge", (muggingCharge / 100f).ToString(System.Globalization.CultureInfo.InvariantCulture));
                             }
                             this.AddEffect(ea);
 
