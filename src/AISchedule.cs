@@ -18,15 +18,6 @@ namespace Life_After_Death_Windows_Client
             Defensive
         }
 
-        // SawBotAI's and CorruptedHeavyAI's names. BaseMovement (wandering) is Evasive, as for
-        // TicketClassification.TACTICAL: a breather still follows it and it takes no attack slot.
-        public enum SchedulePriorities
-        {
-            DoNothing = ActionTypes.Null,
-            BaseMovement = ActionTypes.Evasive,
-            Ability = ActionTypes.Offensive
-        }
-
         public AISchedule(AITask task, TimeSpan recoilTime)
             : this(task, recoilTime, (int)ActionTypes.Null)
         {

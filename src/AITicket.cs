@@ -20,15 +20,6 @@ namespace Life_After_Death_Windows_Client
         public const int Offensive = (int)AISchedule.ActionTypes.Offensive;
         public const int Defensive = (int)AISchedule.ActionTypes.Defensive;
 
-        // A breather is the recoil do-nothing ticket. TACTICAL (patrol/idle) counts as Evasive: not
-        // Null, so a breather still follows it, and not Offensive, so it takes no attack slot.
-        public static class TicketClassification
-        {
-            public const int BREATHER = Null;
-            public const int TACTICAL = Evasive;
-            public const int OFFENSIVE = Offensive;
-        }
-
         public AITicket(AISchedule sched)
         {
             mCurTask = 0;

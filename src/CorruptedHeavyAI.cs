@@ -90,14 +90,14 @@ namespace Life_After_Death_Windows_Client
         {
             //Sched_Attack
             Sched_Attack = new AISchedule(new AITask(Task_ChasePlayer, Cond_PlayerIsInRange),
-                new TimeSpan(0, 0, 0, 3, 0), (int)AISchedule.SchedulePriorities.Ability);
+                new TimeSpan(0, 0, 0, 3, 0), AITicket.Offensive);
             Sched_Attack.AddTask(new AITask(CorruptedHeavyAttack, Cond_AnimationEnding));
             // Sched_Attack flinches on Cond_ShouldFlinch, while the recoil idle below uses
             // Cond_HitByPlayer.
             Sched_Attack.AddSubSchedule(Sched_Flinch, Cond_ShouldFlinch);
 
             Sched_DrillAttack = new AISchedule(new AITask(CorruptedHeavyDrillAttack, Cond_AnimationEnding),
-                new TimeSpan(0, 0, 0, 3, 0), (int)AISchedule.SchedulePriorities.Ability);
+                new TimeSpan(0, 0, 0, 3, 0), AITicket.Offensive);
 
             // The drill is reached only as a sub-schedule of the normal attack, never straight
             // from RequestSched.
@@ -121,7 +121,7 @@ namespace Life_After_Death_Windows_Client
             if (DateTime.Now.CompareTo(prevTicket.Ended.Add(prevTicket.RecoilTime)) < 0 && prevTicket.Classification != AITicket.Null)
             {
                 //Have the heavy do nothing for the given recoil time
-                bestSched = new AISchedule(new AITask(Task_DoNothing, Cond_AfterReactionTime), prevTicket.RecoilTime, (int)AISchedule.SchedulePriorities.DoNothing);
+                bestSched = new AISchedule(new AITask(Task_DoNothing, Cond_AfterReactionTime), prevTicket.RecoilTime, AITicket.Null);
                 bestSched.AddSubSchedule(Sched_Flinch, Cond_HitByPlayer);
                 return new AITicket(bestSched);
 

@@ -41,7 +41,7 @@ namespace Life_After_Death_Windows_Client
             // task, so later ticks cannot overwrite them with positions already partway down.
             if (ai.State.State != GameObject.GO_STATE_MOVE)
             {
-                ai.State.changeState(GameObject.GO_STATE_MOVE, Enemy.DIR_NONE);
+                ai.State.changeState(GameObject.GO_STATE_MOVE, 0);
 
                 // Entries from an earlier drop are removed first because Dictionary.Add throws on
                 // a duplicate key.
@@ -93,7 +93,7 @@ namespace Life_After_Death_Windows_Client
             // zeroes it.
             if (ai.State.State != GameObject.GO_STATE_MOVE)
             {
-                ai.State.changeState(GameObject.GO_STATE_MOVE, Enemy.DIR_NONE);
+                ai.State.changeState(GameObject.GO_STATE_MOVE, 0);
                 ai.NoClip = true;
 
                 ai.SetXVelocity(0.0f);
@@ -130,9 +130,9 @@ namespace Life_After_Death_Windows_Client
          */
         protected AICondition Cond_CanDrop = new AICondition(delegate(Game game, Enemy ai)
         {
-            // Condition1 is true while the cooldown is still running, that is, less than 5 seconds
+            // dropOnCooldown is true while the cooldown is still running, that is, less than 5 seconds
             // after LastDropTime. If no drop has happened yet there is no cooldown.
-            bool Condition1 = false;
+            bool dropOnCooldown = false;
             if (ai.AIState.ContainsKey("LastDropTime"))
             {
                 DateTime lastDropTime = (DateTime)ai.AIState["LastDropTime"];
@@ -140,11 +140,11 @@ namespace Life_After_Death_Windows_Client
                 // If its been less than 5 seconds since the last drop.
                 if (DateTime.Now.CompareTo(lastDropTime.Add(new TimeSpan(0, 0, 0, 0, 5 * 1000))) < 0)
                 {
-                    Condition1 = true;
+                    dropOnCooldown = true;
                 }
             }
 
-            if (Condition1)
+            if (dropOnCooldown)
             {
                 return false;
             }
@@ -169,7 +169,7 @@ namespace Life_After_Death_Windows_Client
         {
             if (ai.State.State == GameObject.GO_STATE_MOVE)
             {
-                ai.State.changeState(GameObject.GO_STATE_IDLE, Enemy.DIR_NONE);
+                ai.State.changeState(GameObject.GO_STATE_IDLE, 0);
             }
             ai.SetXVelocity(0.0f);
             ai.SetYVelocity(0.0f);
@@ -206,7 +206,7 @@ namespace Life_After_Death_Windows_Client
         {
             if (ai.State.State != (int)DropshipEnemy.DROPSHIP_STATE.DROP)
             {
-                ai.State.changeState((int)DropshipEnemy.DROPSHIP_STATE.DROP, Enemy.DIR_NONE);
+                ai.State.changeState((int)DropshipEnemy.DROPSHIP_STATE.DROP, 0);
             }
 
             ai.SetXVelocity(0.0f);
@@ -277,7 +277,7 @@ namespace Life_After_Death_Windows_Client
             ai.AIState.Remove("EnemyDropped");
             if (ai.State.State != (int)DropshipEnemy.DROPSHIP_STATE.DROP_CLOSEDOORS)
             {
-                ai.State.changeState((int)DropshipEnemy.DROPSHIP_STATE.DROP_CLOSEDOORS, Enemy.DIR_NONE);
+                ai.State.changeState((int)DropshipEnemy.DROPSHIP_STATE.DROP_CLOSEDOORS, 0);
             }
         });
 
@@ -288,7 +288,7 @@ namespace Life_After_Death_Windows_Client
         {
             if (ai.State.State != GameObject.GO_STATE_MOVE)
             {
-                ai.State.changeState(GameObject.GO_STATE_MOVE, Enemy.DIR_NONE);
+                ai.State.changeState(GameObject.GO_STATE_MOVE, 0);
             }
             // Clipping is re-enabled because the fly-on-screen and drop tasks may have left NoClip
             // set to true.
@@ -348,7 +348,7 @@ namespace Life_After_Death_Windows_Client
         {
             if (ai.State.State != GameObject.GO_STATE_MOVE)
             {
-                ai.State.changeState(GameObject.GO_STATE_MOVE, Enemy.DIR_NONE);
+                ai.State.changeState(GameObject.GO_STATE_MOVE, 0);
             }
             ai.NoClip = true;
             // The ship heads right when its X is left of the viewport and left otherwise, which
@@ -368,7 +368,7 @@ namespace Life_After_Death_Windows_Client
         {
             if (ai.State.State != GameObject.GO_STATE_MOVE)
             {
-                ai.State.changeState(GameObject.GO_STATE_MOVE, Enemy.DIR_NONE);
+                ai.State.changeState(GameObject.GO_STATE_MOVE, 0);
             }
             ai.NoClip = true;
 

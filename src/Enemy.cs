@@ -24,8 +24,6 @@ namespace Life_After_Death_Windows_Client {
         protected const float ENEMY_CHASE_DISTANCE = 600f;
         protected const float ENEMY_FLEE_CHANCE = 0.25f;
         protected const float ENEMY_TURN_SPEED = 180f;
-        // DropshipAI passes it as changeState's frame count: 0, the change is immediate.
-        public const int DIR_NONE = 0;
         #endregion
         #region Enums
         /// <summary>
@@ -282,7 +280,7 @@ namespace Life_After_Death_Windows_Client {
             GameState curGameState = mGame.CurGameState;
             // In game mode 2, every point of damage adds 50 to the player's death timer, so 3
             // damage adds 150.
-            if (curGameState is GameRunningState && ((GameRunningState)curGameState).GameMode == 2) {
+            if (curGameState is GameRunningState && ((GameRunningState)curGameState).GameMode == GameRunningState.GAME_MODE_VENGEFULDEATH) {
                 this.World.GetPlayer().AddToDeathTimer(amount * 50);
             }
             return base.DoDamage(amount, dmgDir);
@@ -291,7 +289,7 @@ namespace Life_After_Death_Windows_Client {
         public override bool CheckCollision(ICollidable target) {
             // Only projectiles owned by the player can hit enemies, so enemy fire passes through
             // other enemies.
-            if (target is Projectile && (object)((Projectile)target).Owner != (object)mWorld.GetPlayer()) {
+            if (target is Projectile && ((Projectile)target).Owner != mWorld.GetPlayer()) {
                 return false;
             }
             return base.CheckCollision(target);

@@ -263,13 +263,12 @@ namespace Life_After_Death_Windows_Client
             return false;
         });
 
-        protected AICondition Cond_AfterHalfSecond = new AICondition((game, ai) => {
+        protected AICondition Cond_After200Milliseconds = new AICondition((game, ai) => {
             if (ai.Ticket.TimerStart == DateTime.MinValue)
             {
                 ai.Ticket.TimerStart = System.DateTime.Now;
             }
             DateTime currentTime = System.DateTime.Now;
-            // The wait is 200 ms, not half a second.
             if (currentTime.CompareTo(ai.Ticket.TimerStart.Add(new System.TimeSpan(0, 0, 0, 0, 200))) > 0)
             {
                 ai.Ticket.TimerStart = DateTime.MinValue;
@@ -469,36 +468,36 @@ namespace Life_After_Death_Windows_Client
             {
                 // Death has no exit condition, so once entered it is never left.
                 Sched_Die = new AISchedule(new AITask(Task_Die, Cond_NeverSatisfied),
-                   new System.TimeSpan(0, 0, 0, 0, 0), 1);
+                   new System.TimeSpan(0, 0, 0, 0, 0), AITicket.Involuntary);
 
                 // the enemy is stunned, do nothing until the stun ends
                 Sched_Stunned = new AISchedule(new AITask(Task_Stunned, Cond_NotStunned),
-                    new System.TimeSpan(0, 0, 0, 0, 0), 1);
+                    new System.TimeSpan(0, 0, 0, 0, 0), AITicket.Involuntary);
                 Sched_Stunned.AddSubSchedule(Sched_Die, Cond_HealthBelowZero);
 
                 // Flinch ends on the last animation frame; death and stun can interrupt it.
                 Sched_Flinch = new AISchedule(new AITask(Task_Flinch, Cond_AnimationEnding),
-                    new System.TimeSpan(0, 0, 0, 1, 0), 1);
+                    new System.TimeSpan(0, 0, 0, 1, 0), AITicket.Involuntary);
                 Sched_Flinch.AddSubSchedule(Sched_Die, Cond_HealthBelowZero);
                 Sched_Flinch.AddSubSchedule(Sched_Stunned, Cond_IsStunned);
 
                  // create the "Do Nothing" schedule
                 Sched_DoNothing = new AISchedule(new AITask(Task_DoNothing, Cond_AfterReactionTime),
-                    new System.TimeSpan(0, 0, 0, 0, 0), 0);
+                    new System.TimeSpan(0, 0, 0, 0, 0), AITicket.Null);
                 // Idle and flee can be interrupted by a flinch, but only if the enemy can flinch
                 // and is not hitstun-immune.
                 Sched_DoNothing.AddSubSchedule(Sched_Flinch, Cond_ShouldFlinch);
 
                 // create the flee schedule
                 Sched_Flee = new AISchedule(new AITask(Task_FleePlayer, Cond_After2Second),
-                    new System.TimeSpan(0, 0, 0, 1, 0), 2);
+                    new System.TimeSpan(0, 0, 0, 1, 0), AITicket.Evasive);
                 Sched_Flee.AddSubSchedule(Sched_Flinch, Cond_ShouldFlinch);
               
                 // create the circle player schedule; its action does nothing
                 Sched_CirclePlayer = new AISchedule(new AITask(new AIAction(
                     (gameTime, ai) => { }),
                     new AICondition((game, ai) => { return true; })),
-                    new System.TimeSpan(), 2);
+                    new System.TimeSpan(), AITicket.Evasive);
                 // Circling uses HitByPlayer, not ShouldFlinch, so any hit enters flinch even when
                 // the enemy is immune.
                 Sched_CirclePlayer.AddSubSchedule(Sched_Flinch, Cond_HitByPlayer);

@@ -312,25 +312,25 @@ namespace Life_After_Death_Windows_Client
         {
             // Cond_NeverSatisfied keeps these root tasks from ever completing, so these schedules
             // advance only through their sub-schedules.
-            Sched_Patrol = new AISchedule(new AITask(Task_Patrol, Cond_NeverSatisfied), new TimeSpan(0, 0, 0, 2, 0), (int)AITicket.TicketClassification.TACTICAL);
-            Sched_Idle = new AISchedule(new AITask(Task_DoNothing, Cond_NeverSatisfied), new TimeSpan(0, 0, 0, 2, 0), (int)AITicket.TicketClassification.TACTICAL);
+            Sched_Patrol = new AISchedule(new AITask(Task_Patrol, Cond_NeverSatisfied), new TimeSpan(0, 0, 0, 2, 0), AITicket.Evasive);
+            Sched_Idle = new AISchedule(new AITask(Task_DoNothing, Cond_NeverSatisfied), new TimeSpan(0, 0, 0, 2, 0), AITicket.Evasive);
 
             //Phase One
-            Sched_PhaseOne = new AISchedule(new AITask(Task_DoNothing, Cond_NeverSatisfied), new TimeSpan(0, 0, 0, 1, 0), (int)AITicket.TicketClassification.OFFENSIVE);
+            Sched_PhaseOne = new AISchedule(new AITask(Task_DoNothing, Cond_NeverSatisfied), new TimeSpan(0, 0, 0, 1, 0), AITicket.Offensive);
             // Move into vertical line with the player, send a taunt after a second, then chop; the
             // recoil is one second.
-            Sched_Chop = new AISchedule(new AITask(Task_ChasePlayerVertical, Cond_PlayerIsInRangeVertical), new TimeSpan(0, 0, 0, 1, 0), (int)AITicket.TicketClassification.OFFENSIVE);
+            Sched_Chop = new AISchedule(new AITask(Task_ChasePlayerVertical, Cond_PlayerIsInRangeVertical), new TimeSpan(0, 0, 0, 1, 0), AITicket.Offensive);
             Sched_Chop.AddSubSchedule(Sched_Die, Cond_HealthBelowZero);
             Sched_Chop.AddTask(new AITask(Task_Taunt_SendMessage, Cond_After1Second));
             Sched_Chop.AddTask(new AITask(Task_ChopAttack, Cond_AnimationEnding));
             // The smash gives a three-second recoil.
-            Sched_Smash = new AISchedule(new AITask(Task_ChasePlayerVertical, Cond_PlayerIsInRangeVertical), new TimeSpan(0, 0, 0, 3, 0), (int)AITicket.TicketClassification.OFFENSIVE);
+            Sched_Smash = new AISchedule(new AITask(Task_ChasePlayerVertical, Cond_PlayerIsInRangeVertical), new TimeSpan(0, 0, 0, 3, 0), AITicket.Offensive);
             Sched_Smash.AddTask(new AITask(Task_SmashAttack, Cond_AnimationEnding));
-            Sched_Laser = new AISchedule(new AITask(Task_ChasePlayerVertical, Cond_PlayerIsInRangeVertical), new TimeSpan(0, 0, 0, 1, 0), (int)AITicket.TicketClassification.OFFENSIVE);
+            Sched_Laser = new AISchedule(new AITask(Task_ChasePlayerVertical, Cond_PlayerIsInRangeVertical), new TimeSpan(0, 0, 0, 1, 0), AITicket.Offensive);
             Sched_Laser.AddSubSchedule(Sched_Die, Cond_HealthBelowZero);
             Sched_Laser.AddTask(new AITask(Task_Taunt_SendMessage, Cond_After1Second));
             Sched_Laser.AddTask(new AITask(Task_LaserAttack, Cond_AnimationEnding));
-            Sched_Taunt = new AISchedule(new AITask(Task_TauntSound, Cond_After2Second), new TimeSpan(0, 0, 0, 3, 0), (int)AITicket.TicketClassification.OFFENSIVE);
+            Sched_Taunt = new AISchedule(new AITask(Task_TauntSound, Cond_After2Second), new TimeSpan(0, 0, 0, 3, 0), AITicket.Offensive);
 
             // Sub-schedules are listed in the order they were added, with the death check first.
             Sched_PhaseOne.AddSubSchedule(Sched_Die, Cond_HealthBelowZero); // if dead, kill yourself
@@ -339,7 +339,7 @@ namespace Life_After_Death_Windows_Client
             Sched_PhaseOne.AddSubSchedule(Sched_Smash, Cond_DoSmashAttack); // random chance of a smash while the player keeps away
 
             //Phase Two
-            Sched_PhaseTwo = new AISchedule(new AITask(Task_FinalBossDoNothing, Cond_After1Second), new TimeSpan(0, 0, 0, 0, 0), (int)AITicket.TicketClassification.OFFENSIVE);
+            Sched_PhaseTwo = new AISchedule(new AITask(Task_FinalBossDoNothing, Cond_After1Second), new TimeSpan(0, 0, 0, 0, 0), AITicket.Offensive);
             Sched_PhaseTwo.AddSubSchedule(Sched_Die, Cond_HealthBelowZero);
             Sched_PhaseTwo.AddTask(new AITask(Task_MissileOpen, Cond_MissileDoorsOpen));
             Sched_PhaseTwo.AddTask(new AITask(Task_MissileOpenIdle, Cond_After1Second));
@@ -347,7 +347,7 @@ namespace Life_After_Death_Windows_Client
             Sched_PhaseTwo.AddTask(new AITask(Task_MissileOpenIdle, Cond_OpenIdleEnd));
 
             //Phase Three
-            Sched_PhaseThree = new AISchedule(new AITask(Task_DoNothing, Cond_After1Second), new TimeSpan(0, 0, 0, 1, 0), (int)AITicket.TicketClassification.OFFENSIVE);
+            Sched_PhaseThree = new AISchedule(new AITask(Task_DoNothing, Cond_After1Second), new TimeSpan(0, 0, 0, 1, 0), AITicket.Offensive);
             Sched_PhaseThree.AddSubSchedule(Sched_Die, Cond_HealthBelowZero); // if dead, kill yourself           
             Sched_PhaseThree.AddSubSchedule(Sched_Chop, Cond_PlayerIsInRange); // if near player, choooooop          
             // Phase three reuses the phase two missile sequence as one of its random attacks.
@@ -368,9 +368,9 @@ namespace Life_After_Death_Windows_Client
         {
             AISchedule sched = null;
             // Same breather rule as other enemies; a breather never follows a breather.
-            if (DateTime.Now.CompareTo(prevTicket.Ended.Add(prevTicket.RecoilTime)) < 0 && prevTicket.Classification != AITicket.TicketClassification.BREATHER)
+            if (DateTime.Now.CompareTo(prevTicket.Ended.Add(prevTicket.RecoilTime)) < 0 && prevTicket.Classification != AITicket.Null)
             {
-                sched = new AISchedule(new AITask(Task_DoNothing, Cond_AfterReactionTime), prevTicket.RecoilTime, (int)AITicket.TicketClassification.BREATHER);
+                sched = new AISchedule(new AITask(Task_DoNothing, Cond_AfterReactionTime), prevTicket.RecoilTime, AITicket.Null);
                 return new AITicket(sched);
             }
             sched = Sched_Idle;

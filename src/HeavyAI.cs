@@ -48,7 +48,7 @@ namespace Life_After_Death_Windows_Client
         {
             // Chase until in range, then attack until the animation ends. The TimeSpan here is 3
             // seconds, against 1 second for the ranged schedule.
-            Sched_Attack = new AISchedule(new AITask(Task_ChasePlayer, Cond_PlayerIsInRange), new TimeSpan(0, 0, 0, 3, 0), 3);
+            Sched_Attack = new AISchedule(new AITask(Task_ChasePlayer, Cond_PlayerIsInRange), new TimeSpan(0, 0, 0, 3, 0), AITicket.Offensive);
             Sched_Attack.AddTask(new AITask(HeavyAttack, Cond_AnimationEnding));
             // Unlike the ranged attack, flinching is gated by Cond_ShouldFlinch and not by every
             // hit from the player.
@@ -64,7 +64,7 @@ namespace Life_After_Death_Windows_Client
 
             // Same recoil wait as the ranged AI: the unit stays idle until the previous ticket's
             // end time plus its recoil time has passed.
-            if (now.CompareTo(prevTicket.Ended.Add(prevTicket.RecoilTime)) < 0 && prevTicket.Classification != 0)
+            if (now.CompareTo(prevTicket.Ended.Add(prevTicket.RecoilTime)) < 0 && prevTicket.Classification != AITicket.Null)
             {
                 sched = new AISchedule(new AITask(Task_DoNothing, Cond_AfterReactionTime), prevTicket.RecoilTime);
                 sched.AddSubSchedule(Sched_Flinch, Cond_ShouldFlinch);

@@ -42,7 +42,7 @@ namespace Life_After_Death_Windows_Client
             // Close in horizontally, then vertically, face the player for a second, then shoot;
             // each task ends when its condition holds, and the attack is followed by a one-second
             // recoil.
-            Sched_Attack = new AISchedule(new AITask(Task_ChasePlayer, Cond_PlayerIsInRange), new TimeSpan(0, 0, 0, 1, 0), 3);
+            Sched_Attack = new AISchedule(new AITask(Task_ChasePlayer, Cond_PlayerIsInRange), new TimeSpan(0, 0, 0, 1, 0), AITicket.Offensive);
             Sched_Attack.AddTask(new AITask(Task_ChasePlayerVertical, Cond_PlayerIsInRangeVertical));
             Sched_Attack.AddTask(new AITask(Task_FacePlayer, Cond_After1Second));
             Sched_Attack.AddTask(new AITask(RangedAttack, Cond_AnimationEnding));              
@@ -56,9 +56,9 @@ namespace Life_After_Death_Windows_Client
             AISchedule sched = null;
             // While the previous ticket's recoil is still running, issue a breather that lasts
             // that recoil. A breather is never followed by another breather.
-            if(DateTime.Now.CompareTo(prevTicket.Ended.Add(prevTicket.RecoilTime)) < 0 && prevTicket.Classification != AITicket.TicketClassification.BREATHER)
+            if(DateTime.Now.CompareTo(prevTicket.Ended.Add(prevTicket.RecoilTime)) < 0 && prevTicket.Classification != AITicket.Null)
             {
-                sched = new AISchedule(new AITask(Task_DoNothing, Cond_AfterReactionTime), prevTicket.RecoilTime, (int)AITicket.TicketClassification.BREATHER);
+                sched = new AISchedule(new AITask(Task_DoNothing, Cond_AfterReactionTime), prevTicket.RecoilTime, AITicket.Null);
                 sched.AddSubSchedule(Sched_Flinch, Cond_HitByPlayer);                
                 return new AITicket(sched);
             }

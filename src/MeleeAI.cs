@@ -14,7 +14,7 @@ namespace Life_After_Death_Windows_Client
         /// the hit is only tried on the tick it enters frame 9.
         /// </summary>
         protected AIAction MeleeAttack = new AIAction(
-                (game, ai) =>
+                (gameTime, ai) =>
                 {
                     ai.SetXVelocity(0);
                     ai.SetYVelocity(0);
@@ -27,7 +27,7 @@ namespace Life_After_Death_Windows_Client
                     ai.State.changeState((int)MeleeEnemy.MELEE_ENEMY_STATE.MELEE, 0);
                     if (ai.CurAnimation.CurFrame == 9 && ai.CurAnimation.ChangedFrame)
                     {
-                        if (ai.Abilities["MeleeEnemyMelee"].Use(game, ai, 
+                        if (ai.Abilities["MeleeEnemyMelee"].Use(gameTime, ai, 
                             ai.World.FindPlayersWithinRange(ai.Position, ai.ActiveAbility.MinRange, ai.ActiveAbility.MaxRange, false, ai.Direction), 
                             ai.World)) {
                             SoundManager.Controller.PlaySound("robot attack");
@@ -46,7 +46,7 @@ namespace Life_After_Death_Windows_Client
         {
             // Chase until the player is in range, then attack until the animation is ending; any
             // time, a flinch can take over.
-            Sched_Attack = new AISchedule(new AITask(Task_ChasePlayer, Cond_PlayerIsInRange), new TimeSpan(0, 0, 0, 2), 3);
+            Sched_Attack = new AISchedule(new AITask(Task_ChasePlayer, Cond_PlayerIsInRange), new TimeSpan(0, 0, 0, 2), AITicket.Offensive);
             Sched_Attack.AddTask(new AITask(MeleeAttack, Cond_AnimationEnding));
             Sched_Attack.AddSubSchedule(Sched_Flinch, Cond_ShouldFlinch);
 
@@ -60,9 +60,9 @@ namespace Life_After_Death_Windows_Client
 
             //check if we're in the middle of something
             //AISchedules are ALWAYS interruptable despite what their name might suggest
-            if (DateTime.Now.CompareTo(prevTicket.Ended.Add(prevTicket.RecoilTime)) < 0 && prevTicket.Classification != 0)
+            if (DateTime.Now.CompareTo(prevTicket.Ended.Add(prevTicket.RecoilTime)) < 0 && prevTicket.Classification != AITicket.Null)
             {
-                retSched = new AISchedule(new AITask(Task_DoNothing, Cond_AfterReactionTime), prevTicket.RecoilTime, 0);
+                retSched = new AISchedule(new AITask(Task_DoNothing, Cond_AfterReactionTime), prevTicket.RecoilTime, AITicket.Null);
                 retSched.AddSubSchedule(Sched_Flinch, Cond_HitByPlayer);
                 return new AITicket(retSched);
             }

@@ -42,9 +42,8 @@ namespace Life_After_Death_Windows_Client
         protected override bool load()
         {
             // Chase horizontally until in range, then vertically, then wait one second, then
-            // attack until the animation ends. The TimeSpan and the 3 are passed to AISchedule as
-            // given.
-            Sched_Attack = new AISchedule(new AITask(Task_ChasePlayer, Cond_PlayerIsInRange), new TimeSpan(0, 0, 0, 1, 0), 3);
+            // attack until the animation ends.
+            Sched_Attack = new AISchedule(new AITask(Task_ChasePlayer, Cond_PlayerIsInRange), new TimeSpan(0, 0, 0, 1, 0), AITicket.Offensive);
             Sched_Attack.AddTask(new AITask(Task_ChasePlayerVertical, Cond_PlayerIsInRangeVertical));
             // A one-second pause, standing still and turning to the player, before the attack
             // begins.
@@ -62,9 +61,9 @@ namespace Life_After_Death_Windows_Client
             DateTime now = System.DateTime.Now;
 
             // Waits only while the recoil window of the previous ticket is still open and that
-            // ticket's Classification is not 0. For example, a ticket that ended at 10.0 s with
+            // ticket's Classification is not Null. For example, a ticket that ended at 10.0 s with
             // 0.5 s recoil holds the unit idle until 10.5 s.
-            if (now.CompareTo(prevTicket.Ended.Add(prevTicket.RecoilTime)) < 0 && prevTicket.Classification != 0)
+            if (now.CompareTo(prevTicket.Ended.Add(prevTicket.RecoilTime)) < 0 && prevTicket.Classification != AITicket.Null)
             {
                 // Idles for the recoil time but can still flinch while it waits.
                 sched = new AISchedule(new AITask(Task_DoNothing, Cond_AfterReactionTime), prevTicket.RecoilTime);

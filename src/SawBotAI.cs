@@ -96,13 +96,13 @@ namespace Life_After_Death_Windows_Client
         {
             //create and initialize Sched_Wander
             Sched_Wander = new AISchedule(new AITask(Task_Wander, Cond_NeverSatisfied),
-                new TimeSpan(0, 0, 0, 2, 0), (int)AISchedule.SchedulePriorities.BaseMovement);
+                new TimeSpan(0, 0, 0, 2, 0), AITicket.Evasive);
             // Both wandering and attacking can be interrupted by a flinch when the player lands a
             // hit.
             Sched_Wander.AddSubSchedule(Sched_Flinch, Cond_HitByPlayer);
 
             Sched_Attack = new AISchedule(new AITask(Task_ChasePlayer, Cond_PlayerIsInRange),
-                new TimeSpan(0, 0, 0, 2, 0), (int)AISchedule.SchedulePriorities.Ability);
+                new TimeSpan(0, 0, 0, 2, 0), AITicket.Offensive);
             Sched_Attack.AddTask(new AITask(MeleeAttack, Cond_AnimationEnding));
             Sched_Attack.AddSubSchedule(Sched_Flinch, Cond_HitByPlayer);
 
@@ -121,7 +121,7 @@ namespace Life_After_Death_Windows_Client
             if (DateTime.Now.CompareTo(prevTicket.Ended.Add(prevTicket.RecoilTime)) < 0 && prevTicket.Classification != AITicket.Null)
             {
                 //Have the saw bot do nothing for the given recoil time
-                bestSched = new AISchedule(new AITask(Task_DoNothing, Cond_AfterReactionTime), prevTicket.RecoilTime, (int)AISchedule.SchedulePriorities.DoNothing);
+                bestSched = new AISchedule(new AITask(Task_DoNothing, Cond_AfterReactionTime), prevTicket.RecoilTime, AITicket.Null);
                 bestSched.AddSubSchedule(Sched_Flinch, Cond_ShouldFlinch);
                 return new AITicket(bestSched);
 

@@ -14,7 +14,7 @@ namespace Life_After_Death_Windows_Client
             {
                 ai.SetXVelocity(0f);
                 ai.SetYVelocity(0f);
-                ai.State.changeState(12, 0);
+                ai.State.changeState((int)ShieldDudeEnemy.SHIELD_DUDE_STATE.ATTACK_RANGED, 0);
 
                 // Firing only on the frame change into frame 1 makes one shot per animation cycle,
                 // not one every tick spent on that frame.
@@ -33,7 +33,7 @@ namespace Life_After_Death_Windows_Client
             {
                 ai.SetXVelocity(0f);
                 ai.SetYVelocity(0f);
-                ai.State.changeState(11, 0);
+                ai.State.changeState((int)ShieldDudeEnemy.SHIELD_DUDE_STATE.TURN, 0);
                 // Facing is snapped toward the player only at frame 25, partway through the turn
                 // animation.
                 if (ai.CurAnimation.CurFrame == 25)
@@ -55,10 +55,10 @@ namespace Life_After_Death_Windows_Client
 
         protected override bool load()
         {
-            Sched_TurnAround = new AISchedule(new AITask(TurnAround, Cond_AnimationEnding), new TimeSpan(0, 0, 0, 0, 800), 1);
+            Sched_TurnAround = new AISchedule(new AITask(TurnAround, Cond_AnimationEnding), new TimeSpan(0, 0, 0, 0, 800), AITicket.Involuntary);
             Sched_TurnAround.AddSubSchedule(Sched_Die, Cond_HealthBelowZero);
 
-            Sched_Attack = new AISchedule(new AITask(Task_ChasePlayer, Cond_PlayerIsInRange), new TimeSpan(0, 0, 0, 0, 500), 3);
+            Sched_Attack = new AISchedule(new AITask(Task_ChasePlayer, Cond_PlayerIsInRange), new TimeSpan(0, 0, 0, 0, 500), AITicket.Offensive);
             Sched_Attack.AddTask(new AITask(Task_ChasePlayerVertical, Cond_PlayerIsInRangeVertical));
             Sched_Attack.AddTask(new AITask(ShieldAttack, Cond_AnimationEnding));
             Sched_Attack.AddSubSchedule(Sched_TurnAround, Cond_NotFacingPlayer);
@@ -72,8 +72,8 @@ namespace Life_After_Death_Windows_Client
             Player player = ai.World.GetPlayer();
             Vector2 dirVector = player.Position - ai.Position;
             // A zero X component gives NaN here; NaN fails every comparison, so no turn happens.
-            float enemySign = (float)(ai.Direction.X / Math.Abs(ai.Direction.X));
-            float playerSign = (float)(dirVector.X / Math.Abs(dirVector.X));
+            float enemySign = ai.Direction.X / Math.Abs(ai.Direction.X);
+            float playerSign = dirVector.X / Math.Abs(dirVector.X);
             // A turn is triggered only when the signs differ, and this check comes before the
             // recoil wait.
             if ((enemySign > 0 && playerSign < 0) || (enemySign < 0 && playerSign > 0))
@@ -84,9 +84,9 @@ namespace Life_After_Death_Windows_Client
             DateTime curTime = DateTime.Now;
             // If the recoil time is not up, do nothing whilst it recovers.
             if (curTime.CompareTo(prevTicket.Ended.Add(prevTicket.RecoilTime)) < 0 &&
-                prevTicket.Classification != 0)
+                prevTicket.Classification != AITicket.Null)
             {
-                decidedChoice = new AISchedule(new AITask(Task_DoNothing, Cond_AfterReactionTime), prevTicket.RecoilTime, 0);
+                decidedChoice = new AISchedule(new AITask(Task_DoNothing, Cond_AfterReactionTime), prevTicket.RecoilTime, AITicket.Null);
                 return new AITicket(decidedChoice);
             }
 
