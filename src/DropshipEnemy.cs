@@ -11,7 +11,7 @@ namespace Life_After_Death_Windows_Client
         /// </summary>
         public enum DROPSHIP_STATE
         {
-            DROP = 11,
+            DROP = ENEMY_STATE.NEXT,
             DROP_CLOSEDOORS,
             FLYAWAY
         };
@@ -62,9 +62,9 @@ namespace Life_After_Death_Windows_Client
 
             switch (mState.State)
             {
-                // In state 2 the loop sound is created once and reused. It is restarted whenever
+                // While idle the loop sound is created once and reused. It is restarted whenever
                 // it is not playing.
-                case 2:
+                case (int)GAME_UNIT_STATE.IDLE:
                     {
                         if (mIdleSoundEffect == null)
                         {

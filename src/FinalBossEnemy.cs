@@ -11,7 +11,7 @@ namespace Life_After_Death_Windows_Client
             /// Numbering starts at 11, which keeps these states apart from the GameUnit.UNIT_STATE
             /// values shared by the same state machine.
             /// </summary>
-            ATTACK_SMASH = 11,
+            ATTACK_SMASH = ENEMY_STATE.NEXT,
             ATTACK_CHOP,
             ATTACK_LASER,
             ATTACK_MISSILE_OPEN,

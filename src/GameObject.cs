@@ -99,8 +99,7 @@ namespace Life_After_Death_Windows_Client
 			mGame = game;
 			mWorld = world;
 
-			// State 1 is used as alive and state 0 as dead; see IsDead and Die.
-			mState = new ObjectState(1, this);
+			mState = new ObjectState((int)GAME_UNIT_STATE.ALIVE, this);
 			mSpriteSheets = new Dictionary<String, SpriteSheet>();
 			mAnimations = new Dictionary<String, Animation>();
 
@@ -257,7 +256,7 @@ namespace Life_After_Death_Windows_Client
 		{
 			get
 			{
-				return mState.State == 0; // dead state
+				return mState.State == GO_STATE_DIE;
 			}
 		}
 
@@ -407,7 +406,7 @@ namespace Life_After_Death_Windows_Client
 		
 		public virtual void Die()
 		{
-			mState.forceStateChange(0); // dead state, even while a timed change is pending
+			mState.forceStateChange(GO_STATE_DIE); // even while a timed change is pending
 		}
 
 

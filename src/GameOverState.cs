@@ -127,8 +127,7 @@ namespace Life_After_Death_Windows_Client
 		/// <param name="gameTime"></param>
 		public void GotoMainMenuHandler(ControlMap.ControlMapEntry binding, ControlMap.ControlMapEntry.HandlerType eventType, GameTime gameTime)
 		{
-			// State 0 is used as the main menu target here.
-			mGame.changeState(0);
+			mGame.changeState(GameState.GAME_STATE_MAINMENU);
 		}
 	}
 }

@@ -209,7 +209,7 @@ namespace Life_After_Death_Windows_Client
         {
             // The score is passed before the closing cutscene screen is added and started on top
             // of the win state.
-            GameWonState state = (GameWonState)mGame.changeState(3);
+            GameWonState state = (GameWonState)mGame.changeState(GameState.GAME_STATE_WON);
             state.SetScore(mPlayer.GetScore());
 
             mClosingCutscene = new CutsceneScreen(mInputManager, null, "closing",
@@ -781,7 +781,7 @@ namespace Life_After_Death_Windows_Client
                 chargeVal %= 10;//Remove second digit
                 
                 int numPlace3 = chargeVal;//Third digit (guaranteed to be between 0 and 9)
-                int numWidth = 3;
+                int digitGap = 3;
 
                 mAbilityChargeMeterNumbersSprite.SourceRect = mAbilityChargeMeterNumbersRects[numPlace];
                 // A leading hundreds digit is drawn only when it is non-zero, so values under 100
@@ -793,18 +793,18 @@ namespace Life_After_Death_Windows_Client
                     // Each glyph advances the pen by its own source width scaled by 0.6 plus a 3
                     // pixel gap. This keeps the differently sized digits (21 to 30 pixels wide)
                     // evenly spaced.
-                    numDrawPt += (int)(mAbilityChargeMeterNumbersRects[numPlace].Width * 0.6f) + numWidth;
+                    numDrawPt += (int)(mAbilityChargeMeterNumbersRects[numPlace].Width * 0.6f) + digitGap;
                 }
 
                 mAbilityChargeMeterNumbersSprite.SourceRect = mAbilityChargeMeterNumbersRects[numPlace2];
                 mAbilityChargeMeterNumbersSprite.Draw(new Vector2(numDrawPt, drawY),
                         SpriteEffects.None, 0.6f);
-                numDrawPt += (int)(mAbilityChargeMeterNumbersRects[numPlace2].Width * 0.6f) + numWidth;
+                numDrawPt += (int)(mAbilityChargeMeterNumbersRects[numPlace2].Width * 0.6f) + digitGap;
 
                 mAbilityChargeMeterNumbersSprite.SourceRect = mAbilityChargeMeterNumbersRects[numPlace3];
                 mAbilityChargeMeterNumbersSprite.Draw(new Vector2(numDrawPt, drawY),
                         SpriteEffects.None, 0.6f);
-                numDrawPt += (int)(mAbilityChargeMeterNumbersRects[numPlace3].Width * 0.6f) + numWidth;    
+                numDrawPt += (int)(mAbilityChargeMeterNumbersRects[numPlace3].Width * 0.6f) + digitGap;    
             }
             // === End Draw Ability Charge % ===
 
@@ -935,7 +935,7 @@ namespace Life_After_Death_Windows_Client
         {
             // State index 2 is cast to GameOverState and index 3, in GameWon, to GameWonState.
             // These indexes must match the states registered with the game.
-            GameOverState state = (GameOverState)mGame.changeState(2);
+            GameOverState state = (GameOverState)mGame.changeState(GameState.GAME_STATE_GAMEOVER);
             state.SetScore(mPlayer.GetScore());
         }
         /// <summary>

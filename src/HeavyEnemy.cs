@@ -15,7 +15,7 @@ namespace Life_After_Death_Windows_Client
             /// The value 11 is compared against the shared state number, so it must not collide
             /// with base enemy states.
             /// </summary>
-            MELEE = 11,
+            MELEE = ENEMY_STATE.NEXT,
         }
 
         public HeavyEnemy(LADGame game, World world, Vector2 position, EnemyConfig configXML, EnemyWaveController controller) 
@@ -25,8 +25,8 @@ namespace Life_After_Death_Windows_Client
 
         protected override void Think(GameTime gameTime)
         {
-            int glb_state = mState.State;
-            if (glb_state == (int)HEAVY_ENEMY_STATE.MELEE)
+            int state = mState.State;
+            if (state == (int)HEAVY_ENEMY_STATE.MELEE)
             {
                 // The animation is set before base.Think so the base logic runs with the attack
                 // sequence already chosen.

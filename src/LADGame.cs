@@ -146,10 +146,10 @@ namespace Life_After_Death_Windows_Client
             // Slot order must match the GameState index constants, because changeState and Update
             // index this array with them.
             mGameStates = new GameState[4];
-            mGameStates[0] = new MainMenuState(this);
-            mGameStates[1] = new GameRunningState(this);
-            mGameStates[2] = new GameOverState(this);
-            mGameStates[3] = new GameWonState(this);
+            mGameStates[GameState.GAME_STATE_MAINMENU] = new MainMenuState(this);
+            mGameStates[GameState.GAME_STATE_RUNNING] = new GameRunningState(this);
+            mGameStates[GameState.GAME_STATE_GAMEOVER] = new GameOverState(this);
+            mGameStates[GameState.GAME_STATE_WON] = new GameWonState(this);
 
             Components.Add(new GamerServicesComponent(this));
             DesaturatePP = new Shaders.DesaturateComponent(this);

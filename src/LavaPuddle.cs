@@ -23,7 +23,7 @@ namespace Life_After_Death_Windows_Client
             : base(game, world)
         {
             this.mType = GameObject.GameObjectType.WorldObject;
-            mState.changeState(1, 0);
+            mState.changeState((int)GAME_UNIT_STATE.ALIVE, 0);
             this.mPosition = position;
             this.mLastUpdate = 0.0;
             this.mStartTime = 0.0;

@@ -10,7 +10,7 @@ namespace Life_After_Death_Windows_Client
             /// The value is 11, presumably chosen so it does not clash with state numbers used by
             /// the base Enemy.
             /// </summary>
-            ATTACK_RANGED = 11
+            ATTACK_RANGED = ENEMY_STATE.NEXT
         }
 
 

@@ -104,7 +104,7 @@ namespace Life_After_Death_Windows_Client
             
             // The state change happens after both screens have been told to exit and before the
             // gameplay screen is added.
-            mGame.changeState(1);
+            mGame.changeState(GameState.GAME_STATE_RUNNING);
 
             ScreenManager.Instance.AddScreen(this.mGameplayScreen, null);
         }
@@ -126,7 +126,7 @@ namespace Life_After_Death_Windows_Client
         public void ExitCutsceneHandler() 
         {
             mMainMenuScreen.ExitScreen();
-            mGame.changeState(1);
+            mGame.changeState(GameState.GAME_STATE_RUNNING);
             mGame.getCurGameState().Reset();
             ScreenManager.Instance.AddScreen(this.mGameplayScreen, null);
         }

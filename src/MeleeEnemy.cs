@@ -11,7 +11,7 @@ namespace Life_After_Death_Windows_Client
         /// </summary>
         new public enum MELEE_ENEMY_STATE
         {
-            MELEE = 11
+            MELEE = ENEMY_STATE.NEXT
         }
 
 

@@ -1137,7 +1137,7 @@ namespace Life_After_Death_Windows_Client
             protected override void Think(GameTime gameTime)
             {
                 GameState state = mGame.CurGameState;
-                SoundManager player = SoundManager.Controller;
+                SoundManager soundManager = SoundManager.Controller;
 
                 switch (this.mState.State)
                 {
@@ -1197,18 +1197,18 @@ namespace Life_After_Death_Windows_Client
                             if (this.mInputUp && this.mInputDown)
                                 this.SetYVelocity(0);
                             else if (this.mInputDown)
-                                this.SetYVelocity((int)Player.PLAYER_MOVE_SPEED_Y);
+                                this.SetYVelocity(Player.PLAYER_MOVE_SPEED_Y);
                             else if (this.mInputUp)
-                                this.SetYVelocity((int)-Player.PLAYER_MOVE_SPEED_Y);
+                                this.SetYVelocity(-Player.PLAYER_MOVE_SPEED_Y);
                             else
                                 this.SetYVelocity(0);
 
                             if (this.mInputLeft && this.mInputRight)
                                 this.SetXVelocity(0);
                             else if (this.mInputRight)
-                                this.SetXVelocity((int)Player.PLAYER_MOVE_SPEED_X);
+                                this.SetXVelocity(Player.PLAYER_MOVE_SPEED_X);
                             else if (this.mInputLeft)
-                                this.SetXVelocity((int)-Player.PLAYER_MOVE_SPEED_X);
+                                this.SetXVelocity(-Player.PLAYER_MOVE_SPEED_X);
                             else
                                 this.SetXVelocity(0);
 
@@ -1277,7 +1277,7 @@ namespace Life_After_Death_Windows_Client
                                 // Player getting hit sound.
                                 if (mCurAnimation.CurFrame == 1)
                                 {
-                                    player.PlaySound("playerhurt");
+                                    soundManager.PlaySound("playerhurt");
                                 }
                             }
                         }
@@ -1288,11 +1288,10 @@ namespace Life_After_Death_Windows_Client
                     {
                         this.changeAnimationSequence("Block");
 
-                        TimeSpan sd = gameTime.TotalGameTime;
                         // Block drains 4 special energy once per second of blocking. The first
                         // drain happens at the latest one interval after the last one, not one
                         // second after the block began.
-                        if (sd.TotalSeconds - mLastBlockSEDrainUpdate
+                        if (gameTime.TotalGameTime.TotalSeconds - mLastBlockSEDrainUpdate
                             >= Player.BLOCK_SE_DRAIN_UPDATE_INTERVAL)
                         {
                             mLastBlockSEDrainUpdate = gameTime.TotalGameTime.TotalSeconds;
@@ -1370,10 +1369,10 @@ namespace Life_After_Death_Windows_Client
                                     SoundManager.Controller.PlaySound("Whip 04");
                                 }
 
-                                Vector2 eamt = this.Position;
-                                eamt.Y = this.GetBoundingBox().Y;
+                                Vector2 textPosition = this.Position;
+                                textPosition.Y = this.GetBoundingBox().Y;
                                 new StaticSpriteTextEffect(Life_After_Death_Windows_Client.LADGame.Game, this.mWorld,
-                                    "Uppercut", eamt, new Vector2(0, -2), 0.8f, 1.0f);
+                                    "Uppercut", textPosition, new Vector2(0, -2), 0.8f, 1.0f);
                             }
                         }
 
@@ -1509,10 +1508,10 @@ namespace Life_After_Death_Windows_Client
                                 this.mTotalCombosSpecials++;
                                 SoundManager.Controller.PlaySound("Whip 06");
 
-                                Vector2 amount = this.Position;
-                                amount.Y = GetBoundingBox().Y;
+                                Vector2 textPosition = this.Position;
+                                textPosition.Y = GetBoundingBox().Y;
                                 new StaticSpriteTextEffect(Life_After_Death_Windows_Client.LADGame.Game, this.mWorld,
-                                    "Flying Knee", amount, new Vector2(0, -2), 0.8f, 1.0f);
+                                    "Flying Knee", textPosition, new Vector2(0, -2), 0.8f, 1.0f);
                             }
                         }
 
@@ -1572,10 +1571,10 @@ namespace Life_After_Death_Windows_Client
                                 this.mTotalCombosSpecials++;
                                 SoundManager.Controller.PlaySound("backhand");
 
-                                Vector2 eamt = this.Position;
-                                eamt.Y = GetBoundingBox().Y;
+                                Vector2 textPosition = this.Position;
+                                textPosition.Y = GetBoundingBox().Y;
                                 new StaticSpriteTextEffect(Life_After_Death_Windows_Client.LADGame.Game, this.mWorld,
-                                    "Backhand", eamt, new Vector2(0, -2), 0.8f, 1.0f);
+                                    "Backhand", textPosition, new Vector2(0, -2), 0.8f, 1.0f);
                             }
                         }
 
@@ -1663,9 +1662,9 @@ namespace Life_After_Death_Windows_Client
 
                         // Change directions if reached the end of the bounding box.
                         Rectangle bb = mBoundingBox;
-                        Vector2 bbcstd = mPosition;
-                        bbcstd.X += 25 * mDirection.X;
-                        bb.X = (int)bbcstd.X - (bb.Width / 2);
+                        Vector2 nextPosition = mPosition;
+                        nextPosition.X += 25 * mDirection.X;
+                        bb.X = (int)nextPosition.X - (bb.Width / 2);
                         if (!mWorld.IsBoundingBoxInWorldBounds(bb))
                         {
                             mDirection.X *= -1;
@@ -1934,7 +1933,7 @@ namespace Life_After_Death_Windows_Client
                     GameState state = mGame.CurGameState;
                     // Game mode 2 turns vengeful death on from the first update. The cast assumes
                     // the current game state is a GameRunningState.
-                    if (((GameRunningState)state).GameMode == 2 && 
+                    if (((GameRunningState)state).GameMode == GameRunningState.GAME_MODE_VENGEFULDEATH && 
                         mVengefulDeath == false)
                     {
                         mVengefulDeath = true;
@@ -1963,8 +1962,7 @@ namespace Life_After_Death_Windows_Client
                 {
                     if (this.mSpecialEnergy < this.mMaxSpecialEnergy)
                     {
-                        TimeSpan ct = gameTime.TotalGameTime;
-                        if (ct.TotalSeconds - mLastSpecialEnergyUpdate >= this.mSpecialEnergyUpdateInterval)
+                        if (gameTime.TotalGameTime.TotalSeconds - mLastSpecialEnergyUpdate >= this.mSpecialEnergyUpdateInterval)
                         {
                             AdjustPowerLevel(GameUnitPower.SpecialEnergy, this.mSpecialEnergyUpdateAmount);
                             mLastSpecialEnergyUpdate = gameTime.TotalGameTime.TotalSeconds;
@@ -1972,8 +1970,7 @@ namespace Life_After_Death_Windows_Client
                     }
                     if (this.mCurHealth < this.mMaxHealth)
                     {
-                        TimeSpan gms = gameTime.TotalGameTime;
-                        if (gms.TotalSeconds - mLastHPUpdate >= this.mHPUpdateInterval)
+                        if (gameTime.TotalGameTime.TotalSeconds - mLastHPUpdate >= this.mHPUpdateInterval)
                         {
                             AdjustHealth(this.mHPUpdateAmount);
                             mLastHPUpdate = gameTime.TotalGameTime.TotalSeconds;
@@ -2265,7 +2262,7 @@ namespace Life_After_Death_Windows_Client
                 /// Starts at 8 because Think switches on both this enum and GameObjectState values
                 /// through the same int, so the values must not overlap.
                 /// </summary>
-                ATTACK_CROSS                = 8,
+                ATTACK_CROSS                = GameUnit.UNIT_STATE.NEXT,
                 ATTACK_SECOND_CROSS,
                 ATTACK_UPPERCUT,
                 ATTACK_TREBLE_FIRE,

@@ -87,7 +87,7 @@ namespace Life_After_Death_Windows_Client
         {
 			mType = GameObjectType.WorldObject;
 			// Schedules alive with no delay; the state is applied on the first update.
-			mState.changeState(1, 0); // alive state
+			mState.changeState((int)GAME_UNIT_STATE.ALIVE, 0);
 			mPosition = position;
 			mLastUpdate = 0;
             mVisible = true;
@@ -127,9 +127,8 @@ namespace Life_After_Death_Windows_Client
                 return;
             }
 
-            TimeSpan curTimeSpan = curTime.TotalGameTime;
 
-            if (curTimeSpan.TotalSeconds - mLastUpdate >= 1)
+            if (curTime.TotalGameTime.TotalSeconds - mLastUpdate >= 1)
             {
                 mLastUpdate = curTime.TotalGameTime.TotalSeconds;
             }

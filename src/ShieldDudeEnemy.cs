@@ -11,7 +11,7 @@ namespace Life_After_Death_Windows_Client
     {
         public enum SHIELD_DUDE_STATE
         {
-            TURN = 11,
+            TURN = ENEMY_STATE.NEXT,
             ATTACK_RANGED = 12
         }
 

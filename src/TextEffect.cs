@@ -78,8 +78,7 @@ namespace Life_After_Death_Windows_Client
             mGame = game;
             mWorld = world;
 
-            // State 1 counts as alive; Die sets state 0.
-            mState.changeState(1, 0);
+            mState.changeState((int)GAME_UNIT_STATE.ALIVE, 0);
 
             // Zero marks "not started"; the first Run stamps the real start time.
             mStartTime = 0;
@@ -105,7 +104,7 @@ namespace Life_After_Death_Windows_Client
 
         public override void Die()
         {
-            mState.changeState(0, 0);
+            mState.changeState(GO_STATE_DIE, 0);
         }
 
         /// <summary>

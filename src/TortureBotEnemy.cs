@@ -93,7 +93,7 @@ namespace Life_After_Death_Windows_Client
         public enum TORTUREBOT_ENEMY_STATE
         {
 
-            MELEE = 11,
+            MELEE = ENEMY_STATE.NEXT,
             FLIP = 12,
 
         }  // end TORTUREBOT_ENEMY_STATE

@@ -59,9 +59,9 @@ namespace Life_After_Death_Windows_Client.UI.Screens
 
         void YesQuitGameMenuEntrySelected(object sender, PlayerIndexEventArgs e)
         {
-            // Removes the top three screens before switching to state 0.
+            // Removes the top three screens before switching to the main menu.
             Life_After_Death_Windows_Client.ScreenManager.Instance.ExitLastScreens(3);
-            LADGame.Game.changeState(0);
+            LADGame.Game.changeState(GameState.GAME_STATE_MAINMENU);
             return;
         }
 
