@@ -972,11 +972,11 @@ namespace Life_After_Death_Windows_Client
                 // Add Immune text
                 if (LastAbilityUseError == AbilityUseErrorType.TargetImmune)
                 {
-                    foreach (GameObject misc in LastAbilityUseErrorTargets)
+                    foreach (GameObject immuneTarget in LastAbilityUseErrorTargets)
                     {
-                        Vector2 targetPos = misc.Position;
+                        Vector2 targetPos = immuneTarget.Position;
                         // Places the text at the top of the target's bounding box.
-                        targetPos.Y = misc.GetBoundingBox().Y;
+                        targetPos.Y = immuneTarget.GetBoundingBox().Y;
                         new StaticSpriteTextEffect(LADGame.Game, mWorld, "Immune", targetPos, new Vector2(0, -2f), 0.8f, 1f);
                     }
                 }

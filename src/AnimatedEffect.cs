@@ -32,8 +32,7 @@ namespace Life_After_Death_Windows_Client {
         #endregion
         #region Constructor(s)
         public AnimatedEffect(LADGame game, World world, Animation animation, Vector2 position) : base(game, world) {
-            var notUsed = new Vector2(1, 0);
-            init(game, world, animation, position, notUsed, AnimatedEffectType.AnimatedSprite, 5f, 0f);
+            init(game, world, animation, position, new Vector2(1, 0), AnimatedEffectType.AnimatedSprite, 5f, 0f);
         }
 
         public AnimatedEffect(LADGame game, World world, Animation animation, Vector2 position, Vector2 direction) : base(game, world) {

@@ -17,8 +17,8 @@ namespace Life_After_Death_Windows_Client
             // Get the AnimatedEffect
             SpriteSheet spriteSheet = LADGame.Game.Content.Load<SpriteSheet>("Sprites\\World\\Robot Factory\\Hazards\\break_pipe");
             // Start and end frame 0 give a single still frame, at 1 fps and 0.75 scale, repeating.
-            Animation sheet = new Animation("BreakablePipe", spriteSheet, LADGame.Game.SpriteBatch, 0, 0, 1f, 0.75f, true);
-            AnimatedEffect animatedEffect = new AnimatedEffect(LADGame.Game, mWorld, sheet,
+            Animation animation = new Animation("BreakablePipe", spriteSheet, LADGame.Game.SpriteBatch, 0, 0, 1f, 0.75f, true);
+            AnimatedEffect animatedEffect = new AnimatedEffect(LADGame.Game, mWorld, animation,
                 config.Position, new Vector2(1, 0), AnimatedEffect.AnimatedEffectType.AnimatedSprite, 0);
             // Keyed by the entity id; Add throws ArgumentException if a config animation already
             // uses that key.

@@ -241,7 +241,7 @@ namespace Life_After_Death_Windows_Client
                 // A zero or negative duration leaves the expire time at 0, so GetTimeRemaining
                 // then reports 0.
                 if (mDuration > 0)
-                    mEffectExpireTime = mEffectApplyTime + (double)mDuration;
+                    mEffectExpireTime = mEffectApplyTime + mDuration;
             }
         }
 

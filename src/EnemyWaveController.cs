@@ -601,19 +601,19 @@ namespace Life_After_Death_Windows_Client
 
         public Enemy spawnEnemy(String enemyType, String location)        // Spawn the enemy
         {
-            int ignoreWorldCollision;
+            bool ignoreWorldCollision;
 
             if (!Enemy.EnemyConfigs[enemyType].Settings.ContainsKey("IgnoreWorldCollision") ||
                 !Enemy.EnemyConfigs[enemyType].Settings["IgnoreWorldCollision"].Equals("true"))
             {
-                ignoreWorldCollision = 0;
+                ignoreWorldCollision = false;
             }
             else
             {
-                ignoreWorldCollision = 1;
+                ignoreWorldCollision = true;
             }
 
-            return spawnEnemy(enemyType, GetSpawnPosition(location, ignoreWorldCollision != 0));
+            return spawnEnemy(enemyType, GetSpawnPosition(location, ignoreWorldCollision));
         }
 
         /// <summary>

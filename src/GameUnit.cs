@@ -325,10 +325,10 @@ namespace Life_After_Death_Windows_Client
             }
             
             //Player can block an attack
-            bool blockedFromBehind = (mDirection.X < 0) == (dmgDir.X < 0) || dmgDir.X == 0;
+            bool hitFromBehind = (mDirection.X < 0) == (dmgDir.X < 0) || dmgDir.X == 0;
             // A block only works against a hit whose X direction opposes the unit's facing, i.e.
             // an attacker in front facing it.
-            if (mState.State == (uint)UNIT_STATE.BLOCK && !blockedFromBehind)
+            if (mState.State == (int)UNIT_STATE.BLOCK && !hitFromBehind)
             {
                 bool blockStun = true;
                 // On the "finalboss" level a block fails when rand.Next(100) is 61 to 99, about
@@ -475,7 +475,7 @@ namespace Life_After_Death_Windows_Client
         {
             // Needs both a non-zero velocity and the MOVING state; velocity alone does not count
             // as moving.
-            return (mVelocity.X != 0 || mVelocity.Y != 0) && mState.State == (uint)(UNIT_STATE.MOVING);
+            return (mVelocity.X != 0 || mVelocity.Y != 0) && mState.State == (int)(UNIT_STATE.MOVING);
         }
 
         /// <summary>
@@ -485,7 +485,7 @@ namespace Life_After_Death_Windows_Client
         public bool IsStunned()
         {
             // FLINCH counts as stunned, so a flinching unit also stops moving in UpdatePosition.
-            return mState.State == (uint)(UNIT_STATE.STUNNED) || mState.State == (uint)(UNIT_STATE.FLINCH);
+            return mState.State == (int)(UNIT_STATE.STUNNED) || mState.State == (int)(UNIT_STATE.FLINCH);
         }
 
         /// <summary>

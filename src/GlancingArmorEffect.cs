@@ -137,8 +137,8 @@ namespace Life_After_Death_Windows_Client
             // Thresholds with the maximum at 100: 66 or more gives 3 rings, 33 to 65 gives 2, and
             // below 33 gives 1. A fresh shield at minimum charge (10) therefore starts at one
             // ring.
-            if (mDamageAbsorbAmount >= (int)((0.66f) * (float)MAX_DAMAGE_ABSORB_AMOUNT)) { return 3; }
-            else if (mDamageAbsorbAmount >= (int)((0.33f) * (float)MAX_DAMAGE_ABSORB_AMOUNT)) { return 2; }
+            if (mDamageAbsorbAmount >= (int)((0.66f) * MAX_DAMAGE_ABSORB_AMOUNT)) { return 3; }
+            else if (mDamageAbsorbAmount >= (int)((0.33f) * MAX_DAMAGE_ABSORB_AMOUNT)) { return 2; }
             else { return 1; }
         }
 

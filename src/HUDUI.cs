@@ -253,12 +253,12 @@ namespace Life_After_Death_Windows_Client
             int specialPow = mPlayer.GetPowerLevel(GameUnit.GameUnitPower.SpecialEnergy);
             int maxSpecialPow = mPlayer.GetMaxPowerLevel(GameUnit.GameUnitPower.SpecialEnergy);
             int missingSpecialPow = maxSpecialPow - specialPow;
-            // The value named pctMissingSpecialPow is the percentage of energy still held, not
-            // missing: 30 of 60 gives 50. Only the full case (100) starts the blink; any lower
-            // value keeps the bar visible and clears the timer.
-            float pctMissingSpecialPow = (float)specialPow / (float)maxSpecialPow * 100.0f;
+            // pctSpecialPow is the percentage of energy still held: 30 of 60 gives 50. Only the
+            // full case (100) starts the blink; any lower value keeps the bar visible and clears
+            // the timer.
+            float pctSpecialPow = (float)specialPow / (float)maxSpecialPow * 100.0f;
             float pctStrippedSpecialPow = (float)missingSpecialPow / (float)maxSpecialPow;
-            if (pctMissingSpecialPow < 100.0f) {
+            if (pctSpecialPow < 100.0f) {
                 mDrawSEBar = true;
                 mLastSEBarUpdate = 0;
             } else {

@@ -155,19 +155,19 @@ namespace Life_After_Death_Windows_Client
             XElement layers         = levelNode.Element("Layers");
             if (layers != null)
             {
-                IEnumerable<XElement> levels = layers.Elements("Layer");
-                foreach (XElement level in levels)
+                IEnumerable<XElement> layerNodes = layers.Elements("Layer");
+                foreach (XElement layerNode in layerNodes)
                 {
                     LevelLayerConfig levelLayerConfig = new LevelLayerConfig();
 
                     // id
-                    levelLayerConfig.Id = GetAttribute(level, "id");
+                    levelLayerConfig.Id = GetAttribute(layerNode, "id");
 
                     // background
-                    levelLayerConfig.BackgroundSprite = GetNodeText(level, "BackgroundSprite", "");
+                    levelLayerConfig.BackgroundSprite = GetNodeText(layerNode, "BackgroundSprite", "");
 
                     // properties
-                    IEnumerable<XElement> properties = level.Element("Properties").Elements("Property");
+                    IEnumerable<XElement> properties = layerNode.Element("Properties").Elements("Property");
                     foreach (XElement property in properties)
                     {
                         String name = GetAttribute(property, "name");
@@ -178,9 +178,9 @@ namespace Life_After_Death_Windows_Client
                     }
 
                     // Tiles is the only optional list in a layer. Without it, Tiles stays empty.
-                    if (level.Element("Tiles") != null)
+                    if (layerNode.Element("Tiles") != null)
                     {
-                        IEnumerable<XElement> tiles = level.Element("Tiles").Elements("Tile");
+                        IEnumerable<XElement> tiles = layerNode.Element("Tiles").Elements("Tile");
 
                         foreach (XElement tile in tiles)
                         {
@@ -208,7 +208,7 @@ namespace Life_After_Death_Windows_Client
                     }
 
                     // entities
-                    IEnumerable<XElement> entities = level.Element("Entities").Elements("Entity");
+                    IEnumerable<XElement> entities = layerNode.Element("Entities").Elements("Entity");
                     foreach (XElement entity in entities)
                     {
                         // id
@@ -435,8 +435,8 @@ namespace Life_After_Death_Windows_Client
             Dictionary<String, String> parameterDetails = new Dictionary<String, String>();
             // The Parameters node is optional and leaves the dictionary empty when absent.
             // Parameter names must be unique within one action.
-            XElement paramatersNode = actionNode.Element("Parameters");
-            if (paramatersNode != null)
+            XElement parametersNode = actionNode.Element("Parameters");
+            if (parametersNode != null)
             {
                 IEnumerable<XElement> parameters = actionNode.Element("Parameters").Elements("Parameter");
                 foreach (XElement parameter in parameters)

@@ -17,7 +17,7 @@ namespace Life_After_Death_Windows_Client
         {
             mAbilityType = AbilityTypes.MeleeAttack;
             mMinRange = 0f;
-            mMaxRange = (float)80;
+            mMaxRange = 80f;
         }
     }
 }

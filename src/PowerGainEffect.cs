@@ -70,14 +70,14 @@ namespace Life_After_Death_Windows_Client
                     spawnPos.Y = target.GetBoundingBox().Y;
 
                     // Armor has no icon of its own and shows the death energy icon.
-                    string effectPowerType = "icon_deathenergy_1";
+                    string iconName = "icon_deathenergy_1";
                     if (mPowerType == GameUnit.GameUnitPower.DeathEnergy)
-                        effectPowerType = "icon_deathenergy_1";
+                        iconName = "icon_deathenergy_1";
                     else if (mPowerType == GameUnit.GameUnitPower.SpecialEnergy)
-                        effectPowerType = "icon_bnn_1";
+                        iconName = "icon_bnn_1";
 
-                    SpriteTextEffect ste = new SpriteTextEffect(LADGame.Game, mWorld, "+" + mAmount, spawnPos, new Vector2(0, -2), Color.Green, 1.0f, effectPowerType, 0.5f);
-                    ((GameUnit)target).AdjustPowerLevel(mPowerType, mAmount);
+                    SpriteTextEffect ste = new SpriteTextEffect(LADGame.Game, mWorld, "+" + mAmount, spawnPos, new Vector2(0, -2), Color.Green, 1.0f, iconName, 0.5f);
+                    tgtUnit.AdjustPowerLevel(mPowerType, mAmount);
                 }
             }
         }

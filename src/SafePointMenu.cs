@@ -468,8 +468,7 @@ namespace Life_After_Death_Windows_Client
 
         private SafePointMenuItem CreateMenuItem(MenuConfig.MenuItemConfig itemConfig)
         {
-            SafePointMenuItem smi = new SafePointMenuItem(itemConfig.SelectActions, itemConfig.HeaderText, itemConfig.DescText);
-            return smi;
+            return new SafePointMenuItem(itemConfig.SelectActions, itemConfig.HeaderText, itemConfig.DescText);
         }
 
         public void SelectMenuItem(GameTime gameTime)
@@ -559,11 +558,11 @@ namespace Life_After_Death_Windows_Client
         public void Draw()
         {
             Vector2 pos = new Vector2(640, 200);
-            float menuItemHeight = (float)mMenuItemRect.Height;
+            float menuItemHeight = mMenuItemRect.Height;
             if (IsVisible())
             {
                 // determine the size of the text box:
-                int iSelected = 0;
+                int iRow = 0;
                 Vector2 buttonDim = new Vector2();
                 string sDescription = "";
                 // The first pass only measures text to size the menu and find the selected
@@ -572,7 +571,7 @@ namespace Life_After_Death_Windows_Client
                 for (int i = 0; i < mMenuItems.Count; i++)
                 {
                     SafePointMenuItem smi = mMenuItems[i];
-                    string costText = smi.HeaderText;
+                    string headerText = smi.HeaderText;
 
                     int priceTag = 0;
                     foreach (SafePointMenuItem.SafePointMenuItemAction action in smi.SelectActions)
@@ -590,7 +589,7 @@ namespace Life_After_Death_Windows_Client
                     }
 
                     // Determine description box width
-                    Vector2 textDim = LADGame.Game.ArialFont.MeasureString(costText);
+                    Vector2 textDim = LADGame.Game.ArialFont.MeasureString(headerText);
                     buttonDim.X = Math.Max(buttonDim.X, textDim.X);
                     buttonDim.Y = Math.Max(buttonDim.Y, textDim.Y);
                     textDim = LADGame.Game.ArialFont.MeasureString(strCost);
@@ -649,9 +648,9 @@ namespace Life_After_Death_Windows_Client
                     SafePointMenuItem smi = mMenuItems[i];
                     Vector2 posMenuItem = new Vector2(
                         pos.X,
-                        pos.Y + (iSelected * menuItemHeight)
+                        pos.Y + (iRow * menuItemHeight)
                     );
-                    string costText = smi.HeaderText;
+                    string headerText = smi.HeaderText;
                     int priceTag = 0;
                     foreach (SafePointMenuItem.SafePointMenuItemAction action in smi.SelectActions)
                     {
@@ -726,7 +725,7 @@ namespace Life_After_Death_Windows_Client
                     }
                     LADGame.Game.SpriteBatch.DrawString(
                          LADGame.Game.ArialFont,
-                        costText,
+                        headerText,
                         new Vector2(posMenuItem.X + 18, posMenuItem.Y),
                         c
                     );
@@ -744,10 +743,10 @@ namespace Life_After_Death_Windows_Client
                     mHUDSprite.SourceRect = new Rectangle(158, 158, 58, 58);
                     
                     mHUDSprite.Draw(deDrawPos, SpriteEffects.None, .3f);
-                    iSelected += 1;
+                    iRow += 1;
                 }
                 LADGame.Game.SpriteBatch.Draw(TextureBottom2,
-                   new Rectangle((int)descPos.X, (int)(pos.Y + (iSelected * menuItemHeight)), iMenuWidth + (int)descBoxWidth + 20, mMenuBottomRect.Height),
+                   new Rectangle((int)descPos.X, (int)(pos.Y + (iRow * menuItemHeight)), iMenuWidth + (int)descBoxWidth + 20, mMenuBottomRect.Height),
                    new Color(255, 255, 255)
                );
                 // Draws the middle separator to differentiate between descriptions and menu.
@@ -755,7 +754,7 @@ namespace Life_After_Death_Windows_Client
                         new Rectangle((int)pos.X - 26,
                                         (int)pos.Y - 20,
                                         TextureMiddle_divide.Width / 2,
-                                         (int)(iSelected * menuItemHeight) + 15),
+                                         (int)(iRow * menuItemHeight) + 15),
                        new Color(255, 255, 255)
                     );
 

@@ -92,7 +92,7 @@ namespace Life_After_Death_Windows_Client
         {
             List<string> listFiles;
             string content;
-            string tempname2;
+            string baseName;
             char[] delimiterChars = { '.', '/', '\\' };
 
             // The folders are found under the content root beside the program, wherever it is
@@ -112,8 +112,8 @@ namespace Life_After_Death_Windows_Client
                     // The dictionary key is the file name up to its first dot, so "Roar.xnb" is
                     // stored as "Roar". Two files that share that prefix load twice, but only the
                     // first is kept.
-                    tempname2 = Path.GetFileName(listFiles.ElementAt(i)).Split('.')[0];
-                    content = tempname2.Split(delimiterChars).Last();
+                    baseName = Path.GetFileName(listFiles.ElementAt(i)).Split('.')[0];
+                    content = baseName.Split(delimiterChars).Last();
                     // Load the sound.
                     SoundEffect soundEffect = Content.Load<SoundEffect>(PATH_SOUND_BANK + "\\" + content);
                     // Store it in the sound bank.
@@ -130,8 +130,8 @@ namespace Life_After_Death_Windows_Client
                 //Trim file extensions from files, load sound, add to dictionary
                 for (int i = 0; i < listFiles.Count; i++)
                 {
-                    tempname2 = Path.GetFileName(listFiles.ElementAt(i)).Split('.')[0];
-                    content = tempname2.Split(delimiterChars).Last();
+                    baseName = Path.GetFileName(listFiles.ElementAt(i)).Split('.')[0];
+                    content = baseName.Split(delimiterChars).Last();
                     // Load the sound.
                     Song music = Content.Load<Song>(PATH_SOUND_BANK + PATHEXT_BGMUSIC + "\\" + content);
                     // Store it in the sound bank.

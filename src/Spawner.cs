@@ -114,9 +114,9 @@ namespace Life_After_Death_Windows_Client
                     mStartTime = (float)gameTime.TotalGameTime.TotalSeconds;
                 }
 
-                foreach (AnimatedEffect asdf in mSpawnEffects)
+                foreach (AnimatedEffect spawnEffect in mSpawnEffects)
                 {
-                    asdf.Run(gameTime);
+                    spawnEffect.Run(gameTime);
                 }
 
                 // Restarting the sound whenever it has stopped makes it loop for the whole

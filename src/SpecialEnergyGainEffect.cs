@@ -85,8 +85,7 @@ namespace Life_After_Death_Windows_Client
 
             base.Update(gameTime);
 
-            double currentTime = gameTime.TotalGameTime.TotalSeconds;
-            mLastUpdate = currentTime;
+            mLastUpdate = gameTime.TotalGameTime.TotalSeconds;
 
             // Determine when effect wears off
             if (mDuration > 0.0f && mLastUpdate - mEffectApplyTime >= mDuration)

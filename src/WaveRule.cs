@@ -367,12 +367,12 @@ namespace Life_After_Death_Windows_Client
                         executeActionGroup = false;
                 }
 
-                double timeElapsedSinceGameStarted = gameTime.TotalGameTime.TotalSeconds - controller.GetLastEnemiesKillTime();
+                double timeElapsedSinceLastKill = gameTime.TotalGameTime.TotalSeconds - controller.GetLastEnemiesKillTime();
                 if (actionGroup.Condition == WaveRuleActionGroup.ConditionType.NoEnemies)
                 {
                     // Waits Delay seconds after the last kill; a kill time of 0 means no kill yet,
                     // so no wait is applied.
-                    if (controller.GetRemainingEnemyCount() == 0 && controller.GetLastEnemiesKillTime() > 0 && timeElapsedSinceGameStarted < actionGroup.Delay)
+                    if (controller.GetRemainingEnemyCount() == 0 && controller.GetLastEnemiesKillTime() > 0 && timeElapsedSinceLastKill < actionGroup.Delay)
                         executeActionGroup = false;
                 }
 

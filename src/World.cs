@@ -125,7 +125,7 @@ namespace Life_After_Death_Windows_Client
                 int numEnemies = 0;
                 foreach (GameObject obj in mObjects)
                 {
-                    if (obj is Enemy && !((GameUnit)obj).IsDead)
+                    if (obj is Enemy && !obj.IsDead)
                     {
                         numEnemies++;
                     }
@@ -338,7 +338,7 @@ namespace Life_After_Death_Windows_Client
         {
             foreach (GameObject obj in mObjects)
             {
-                if (obj is Enemy && !((GameUnit)obj).IsDead)
+                if (obj is Enemy && !obj.IsDead)
                 {
                     ((GameUnit)obj).DoDamage(9999);
                 }
@@ -677,9 +677,9 @@ namespace Life_After_Death_Windows_Client
             mViewport.X = (int)obj.Position.X - mViewport.Width / 2;
             mViewport.Y = (int)obj.Position.Y - mViewport.Height / 2;
 
-            mViewport.X = (int)MathHelper.Clamp(mViewport.X,
+            mViewport.X = MathHelper.Clamp(mViewport.X,
                 0, mWorldWidth - mViewport.Width);
-            mViewport.Y = (int)MathHelper.Clamp(mViewport.Y,
+            mViewport.Y = MathHelper.Clamp(mViewport.Y,
                 0, mWorldHeight - mViewport.Height);
         }
 
@@ -693,9 +693,9 @@ namespace Life_After_Death_Windows_Client
                 mViewport.X += x;
                 mViewport.Y += y;
 
-                mViewport.X = (int)MathHelper.Clamp(mViewport.X,
+                mViewport.X = MathHelper.Clamp(mViewport.X,
                     0, mWorldWidth - mViewport.Width);
-                mViewport.Y = (int)MathHelper.Clamp(mViewport.Y,
+                mViewport.Y = MathHelper.Clamp(mViewport.Y,
                     0, mWorldHeight - mViewport.Height);
             }
         }
@@ -1138,12 +1138,12 @@ namespace Life_After_Death_Windows_Client
             LevelLayer layer = GetLayerById(layerId);
             if (layer != null)
             {
-                bool hasVisiblityChanges = false;
+                bool hasVisibilityChanges = false;
                 bool hasFadeChanges = false;
       
                 if (actionParams.ContainsKey("Visible"))
                 {
-                    hasVisiblityChanges = true;
+                    hasVisibilityChanges = true;
                     layer.SetVisible(Boolean.Parse(actionParams["Visible"]));
                 }
 
@@ -1183,7 +1183,7 @@ namespace Life_After_Death_Windows_Client
                     } 
                 }
 
-                if (hasVisiblityChanges)
+                if (hasVisibilityChanges)
                 {
                     if (hasFadeChanges)
                     {

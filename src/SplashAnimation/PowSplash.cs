@@ -186,7 +186,7 @@ namespace SplashAnimation
             // ms. The first block takes 150 to 449 ms; at 60 blocks the raw range is -90 to 209,
             // which clamps to 50 to 209, so later blocks arrive faster.
             return new TweenItem(pixelTex, new Tween(start, target, 
-                (int)MathHelper.Clamp(rand.Next(300) + 150 - blocks.Count * 4, 50, 500)));
+                MathHelper.Clamp(rand.Next(300) + 150 - blocks.Count * 4, 50, 500)));
         }
 
         //This takes in an ItemAttribute object that has been configured with an origin and 

@@ -128,9 +128,9 @@ namespace Life_After_Death_Windows_Client.UI.Screens
             Viewport viewport = ScreenManager.GraphicsDevice.Viewport;
             Vector2 viewportSize = new Vector2(viewport.Width, viewport.Height);
 
-            Vector2 texturePosition = new Vector2(mPauseMenuTexture.Width, mPauseMenuTexture.Height);
+            Vector2 textureSize = new Vector2(mPauseMenuTexture.Width, mPauseMenuTexture.Height);
             // center point on the screen
-            Vector2 position = (viewportSize - texturePosition) / 2;
+            Vector2 position = (viewportSize - textureSize) / 2;
 
             // Darken down any other screens that were drawn beneath the pause screen
             ScreenManager.FadeBackBufferToBlack(TransitionAlpha * 2 / 3);
@@ -140,9 +140,9 @@ namespace Life_After_Death_Windows_Client.UI.Screens
             LADGame.Game.SpriteBatch.Draw(mPauseMenuTexture, position, new Color(255, 255, 255, (int)TransitionAlpha));
 
             // Place end slot in the center of the transition cycle
-            float endSlotPosition = (float)Math.Pow(TransitionPosition, 2);
-            if (ScreenState == ScreenState.TransitionOn) position.X -= endSlotPosition * 256;
-            else position.X += endSlotPosition * 512;
+            float transitionOffset = (float)Math.Pow(TransitionPosition, 2);
+            if (ScreenState == ScreenState.TransitionOn) position.X -= transitionOffset * 256;
+            else position.X += transitionOffset * 512;
 
             // draw each entry in the pause menu
             for (int i = 0; i < menuEntries.Count; i++)
