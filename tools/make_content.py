@@ -1,5 +1,5 @@
 #!/usr/bin/python3
-"""Generates the placeholder content under Content/ (issue 6). Run from the repo root:
+"""Generates the placeholder content under Content/. Run from the repo root:
     /usr/bin/python3 tools/make_content.py
 Needs python3-pil, fonts-dejavu-core and vorbis-tools (oggenc); output is deterministic.
 Writes textures as plain .png (MonoGame loads one when no .xnb exists) and hand-written .xnb
@@ -398,7 +398,7 @@ void main() {
 ''')
 
 
-# path|frames[|w|h[|alpha]]: sprite sheets the code loads by literal name (CONTENT.md A.3)
+# path|frames[|w|h[|alpha]]: sprite sheets the code loads by literal name
 MM = 'Sprites/Player/Music Man/'
 SHEETS = [MM + s for s in '''Idle/MM_idle|19
 Run/MM_run|23
@@ -447,7 +447,7 @@ cool sound|electric_zap1|enemy_death1|enemy_death2|enemy_death3|enemy_death4|ene
 gameover|gas leak|giant die|giant open|household_metal_door|laser shot|menu-actionconf|player-punch|playerhurt
 robot attack|sand drop|see ya|select start|sonic blast|usepowerup'''.replace('\n', '|').split('|')
 
-# minimum frames of enemy animations the AI code waits on (CONTENT.md A.4), by <Type>.<Animation>
+# minimum frames of enemy animations the AI code waits on, by <Type>.<Animation>
 EMIN = dict((k, int(v)) for k, v in (s.split('=') for s in '''Melee.Attack=10 Heavy.Attack=10 SawBot.Attack=10
 TortureBot.Attack=10 CorruptedHeavy.Attack=10 Ranged.Attack=6 MagmaBot.Attack=6 ShieldDude.Attack=2
 CorruptedHeavy.Drill=16 TortureBot.Flip=30 ShieldDude.Turn=26 FinalBoss.Smash=16 FinalBoss.Chop=16

@@ -11,7 +11,7 @@ using Xunit;
 namespace Life_After_Death_Windows_Client.Tests
 {
     /// <summary>
-    /// The player's jobs in a running sandfactory level, driven through the keyboard state the game
+    /// The player's moves and abilities in a running sandfactory level, driven through the keyboard state the game
     /// polls (MonoGame's own key list, which SDL fills from the window's key events). Timed moves
     /// run as steps on the game's thread, one step a frame, so a loaded machine cannot stretch them.
     /// </summary>

@@ -14,14 +14,14 @@ using MenuType = Life_After_Death_Windows_Client.SafePointMenu.SafePointMenuType
 namespace Life_After_Death_Windows_Client.Tests
 {
     /// <summary>
-    /// The world's jobs: waves and enemies, safe points, tips, arenas and levels, hazards, the final boss.
+    /// The world: waves and enemies, safe points, tips, arenas and levels, hazards, the final boss.
     /// </summary>
     [Collection("Game")]
-    public class WorldJobsTests
+    public class WorldTests
     {
         readonly GameFixture F;
 
-        public WorldJobsTests(GameFixture fixture)
+        public WorldTests(GameFixture fixture)
         {
             F = fixture;
         }
