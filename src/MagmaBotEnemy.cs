@@ -7,8 +7,7 @@ namespace Life_After_Death_Windows_Client
         public enum MAGMABOT_ENEMY_STATE
         {
             /// <summary>
-            /// The value is 11, presumably chosen so it does not clash with state numbers used by
-            /// the base Enemy.
+            /// The first state after the base Enemy's (11), so it does not clash with them.
             /// </summary>
             ATTACK_RANGED = ENEMY_STATE.NEXT
         }
