@@ -438,7 +438,7 @@ namespace Life_After_Death_Windows_Client
             XElement parametersNode = actionNode.Element("Parameters");
             if (parametersNode != null)
             {
-                IEnumerable<XElement> parameters = actionNode.Element("Parameters").Elements("Parameter");
+                IEnumerable<XElement> parameters = parametersNode.Elements("Parameter");
                 foreach (XElement parameter in parameters)
                 {
                     String name = GetAttribute(parameter, "name");

@@ -127,7 +127,6 @@ namespace Life_After_Death_Windows_Client
                 return;
             }
 
-
             if (curTime.TotalGameTime.TotalSeconds - mLastUpdate >= 1)
             {
                 mLastUpdate = curTime.TotalGameTime.TotalSeconds;
